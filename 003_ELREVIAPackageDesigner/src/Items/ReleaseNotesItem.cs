@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using _3S.ElreVia.Core.Messages;
+using ELREVIA.PackageDesigner.Properties;
+using CommunityToolkit.Mvvm.Messaging;
+
+namespace ELREVIA.PackageDesigner.Items;
+
+/// <summary>
+/// Release notes are not written to XML; SerializationName is null and Serialize does nothing.
+/// Instead they are rebuilt from the "Release Notes" folder in the working directory.
+/// </summary>
+public sealed class ReleaseNotesItem : PackageDesignerItem
+{
+    /// <summary>
+    /// The regex takes an optional two-letter language and an optional two-letter region. For
+    /// example, "release_notes_de-DE.html" gives "de" and "DE", and "release_notes.html" gives
+    /// neither.
+    /// </summary>
+    private static readonly Regex RegexReleaseNotes = new Regex("(release_notes){1}[_]?([A-Za-z]{02})?[-]?([A-Za-z]{02})?", RegexOptions.Compiled);
+
+    public override Cardinality AllowedChildCount(ItemType itemType)
+    {
+        if (itemType == ItemType.ReleaseNotesLocalization)
+        {
+            return Cardinality.OneOrMore;
+        }
+        return Cardinality.Zero;
+    }
+
+    public override string DisplayName => Resources.ReleaseNotesName;
+
+    public override string SerializationName => null;
+
+    public override ItemType ItemType => ItemType.ReleaseNotes;
+
+    public ReleaseNotesItem(IPackageDesignerItem parent, IItemProvider itemProvider, IPackageContext context, IMessenger messenger)
+        : base(parent, itemProvider, context, null, messenger)
+    {
+    }
+
+    public override void Deserialize(XElement element)
+    {
+        string text = Path.Combine(_context.WorkingDirectory, "Release Notes");
+        if (!Directory.Exists(text))
+        {
+            // If the folder does not exist, no children are added, even though Check expects at
+            // least one.
+            return;
+        }
+        string[] files = Directory.GetFiles(text, "*.html");
+        foreach (string text2 in files)
+        {
+            Match match = RegexReleaseNotes.Match(Path.GetFileName(text2));
+            if (!match.Success)
+            {
+                continue;
+            }
+            // The culture becomes "de-DE", "de", or empty for neutral. The empty value matches the
+            // file name that PackContentToPackage writes.
+            string text3 = match.Groups[2].Value;
+            if (match.Groups[3].Length > 0)
+            {
+                text3 = text3 + "-" + match.Groups[3].Value;
+            }
+            IPackageDesignerItem packageDesignerItem = _itemProvider.CreatePackageDesignerItem(ItemType.ReleaseNotesLocalization, this, new object[0]);
+            packageDesignerItem.Property<DesignerProperties.SelectionPropertyValue>("Culture").Value = text3;
+            packageDesignerItem.Property<DesignerProperties.FilePropertyValue>("Path").Source = text2;
+            AddChild(packageDesignerItem);
+        }
+    }
+
+    public override void Serialize(XContainer parent)
+    {
+    }
+
+    /// <summary>
+    /// Two notes with the same culture are an error. An empty culture counts as "Neutral", so two
+    /// neutral notes also collide.
+    /// </summary>
+    public override ICollection<IMessage> Check()
+    {
+        ICollection<IMessage> collection = base.Check();
+        List<string> list = new List<string>();
+        foreach (ReleaseNoteItem item in base.Children.OfType<ReleaseNoteItem>())
+        {
+            if (item.GetProperty<DesignerProperties.SelectionPropertyValue>("Culture", out var property))
+            {
+                string text = (string.IsNullOrEmpty(property.Value) ? "Neutral" : property.Value);
+                if (list.Contains(text))
+                {
+                    collection.Add(new PackageDesignerMessage(string.Format(Resources.Error_ReleaseNote_CultureAlreadyExists0, text), Severity.Error));
+                }
+                else
+                {
+                    list.Add(text);
+                }
+            }
+        }
+        return collection;
+    }
+}
