@@ -7,7 +7,7 @@ using _3S.ElreVia.HostStandIn;
 
 namespace ElreVia.Example
 {
-	public static class Program
+	public static partial class Program
 	{
 		public static int Main(string[] args)
 		{
