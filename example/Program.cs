@@ -14,6 +14,8 @@ namespace ElreVia.Example
 			var commands = new Dictionary<string, Func<string[], int>>
 			{
 				["devdesc"] = DevDesc,
+				["resolve"] = Resolve,
+				["metrics"] = Metrics,
 			};
 			if (args.Length == 0 || !commands.TryGetValue(args[0], out var command))
 			{

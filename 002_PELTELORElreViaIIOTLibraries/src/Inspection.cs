@@ -1,20 +1,20 @@
-using PELTELOR.ElreVia.Core;
-using PELTELOR.ElreVia.Core.Components;
-using PELTELOR.ElreVia.Core.ComponentModel;
-using PELTELOR.ElreVia.Core.LanguageModel;
-using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Core.TargetSettings;
-using PELTELOR.ElreVia.DeviceObject;
-using PELTELOR.ElreVia.LibManObject;
+using _3S.ElreVia.Core;
+using _3S.ElreVia.Core.Components;
+using _3S.ElreVia.Core.ComponentModel;
+using _3S.ElreVia.Core.LanguageModel;
+using _3S.ElreVia.Core.Objects;
+using _3S.ElreVia.Core.TargetSettings;
+using _3S.ElreVia.DeviceObject;
+using _3S.ElreVia.LibManObject;
 using PELTELOR.ElreVia.IIOTLibraries.Properties;
-using PELTELOR.ElreVia.LibraryDependencyInspection;
-using PELTELOR.ElreVia.LicenseManagement;
-using PELTELOR.ElreVia.ObjectManagerUtilities;
+using _3S.ElreVia.LibraryDependencyInspection;
+using _3S.ElreVia.LicenseManagement;
+using _3S.ElreVia.ObjectManagerUtilities;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using PELTELOR.ElreVia.ApplicationObject;
+using _3S.ElreVia.ApplicationObject;
 
 namespace PELTELOR.ElreVia.IIOTLibraries
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using PELTELOR.ElreVia.LibraryDependencyInspection;
+using _3S.ElreVia.LibraryDependencyInspection;
 
 namespace PELTELOR.ElreVia.IIOTLibraries
 {
