@@ -70,7 +70,7 @@ namespace ElreVia.Example
 			var device = host.Model.Add(new PlcDevice(host.ProjectHandle, "PLC"));
 			var apps = applications.Select(a => a.Split(new[] { '=' }, 2)).Select(a =>
 			{
-				var app = host.Model.Add(new Application(device, a[0]));
+				var app = host.Model.Add(new PlcApplication(device, a[0]));
 				if (a.Length == 2)
 				{
 					host.Model.Compile(app.ObjectGuid, Regex.Split(a[1], @"(?<=\)),\s*").Where(l => l.Length > 0).ToArray());

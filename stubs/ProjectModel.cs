@@ -42,9 +42,9 @@ namespace _3S.ElreVia.HostStandIn
 		}
 	}
 
-	public class Application : ProjectObject, IApplicationObject
+	public class PlcApplication : ProjectObject, IApplicationObject
 	{
-		public Application(ProjectObject parent, string name) : base(parent.ProjectHandle, name, parent)
+		public PlcApplication(ProjectObject parent, string name) : base(parent.ProjectHandle, name, parent)
 		{
 		}
 	}

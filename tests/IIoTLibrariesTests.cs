@@ -94,9 +94,9 @@ namespace ElreVia.Tests
 			Assert.Throws<FormatException>(() => formattable.ToString("N", null));
 		}
 
-		private Application App(PlcDevice device, string name, params string[] libraries)
+		private PlcApplication App(PlcDevice device, string name, params string[] libraries)
 		{
-			var app = _host.Model.Add(new Application(device, name));
+			var app = _host.Model.Add(new PlcApplication(device, name));
 			if (libraries != null)
 			{
 				_host.Model.Compile(app.ObjectGuid, libraries);
