@@ -4,7 +4,6 @@ using _3S.ElreVia.Core;
 using _3S.ElreVia.Core.ComponentModel;
 using _3S.ElreVia.Core.LanguageModel;
 using _3S.ElreVia.Core.Messages;
-using _3S.ElreVia.Core.Metadata;
 using _3S.ElreVia.Core.Objects;
 using _3S.ElreVia.Core.TargetSettings;
 using _3S.ElreVia.Core.Views;

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using System.Xml;
 using _3S.ElreVia.Core;
 using _3S.ElreVia.Core.Messages;
-using _3S.ElreVia.PackageDesigner.Interfaces;
-using _3S.ElreVia.PackageDesigner.Objects;
 using CommunityToolkit.Mvvm.Input;
 using System.Drawing;
 

@@ -6,7 +6,6 @@ using _3S.ElreVia.Core;
 using ELREVIA.PackageDesigner.Views;
 using Microsoft.Win32;
 using System.Diagnostics.CodeAnalysis;
-using _3S.ElreVia.PackageDesigner.Interfaces;
 
 namespace ELREVIA.PackageDesigner
 {

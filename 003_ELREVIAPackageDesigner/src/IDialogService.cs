@@ -8,7 +8,7 @@ namespace ELREVIA.PackageDesigner
         /// <summary>
         /// filterIndex is 1-based. The out values mean something only when true is returned.
         /// </summary>
-        bool SelectFile(out FileInfo file, out int filterIndex, string filter, int defaultFilterIndex = 1);
+        bool SelectFile(out FileInfo file, out int filterIndex, string filter = null, int defaultFilterIndex = 1);
         bool SaveFile(out FileInfo file, string filter);
         bool SelectDirectory(out DirectoryInfo directory);
         /// <summary>

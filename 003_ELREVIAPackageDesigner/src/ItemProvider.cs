@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
 using ELREVIA.PackageDesigner.Items;
 using System.Collections.Immutable;
@@ -103,7 +104,7 @@ namespace ELREVIA.PackageDesigner
 		/// Builds an item of the given type under a parent; the parent is always passed first to
 		/// the constructor, ahead of any extra arguments.
 		/// </summary>
-		public IPackageDesignerItem CreatePackageDesignerItem(ItemType itemType, IPackageDesignerItem parent, params object[] additionalArgs)
+		public IPackageDesignerItem CreatePackageDesignerItem(ItemType itemType, IPackageDesignerItem parent = null, params object[] additionalArgs)
 		{
 			// A package is the root and has no parent, so it skips the parent checks and
 			// constructor arguments.

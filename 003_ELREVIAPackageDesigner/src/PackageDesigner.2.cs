@@ -20,7 +20,7 @@ namespace ELREVIA.PackageDesigner
 		/// </summary>
 		private IPackageDesignerItem _source;
 
-		public PackageDesignerMessage(string message, Severity severity)
+		public PackageDesignerMessage(string message, Severity severity = Severity.Error)
 		{
 			_text = message;
 			this.Severity = severity;

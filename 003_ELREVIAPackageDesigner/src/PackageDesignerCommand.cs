@@ -76,7 +76,7 @@ namespace ELREVIA.PackageDesigner
         {
             get
             {
-                return PackageDesigner.Properties.Resources.PackageDesignerCommandName;
+                return Properties.Resources.PackageDesignerCommandName;
             }
         }
 
@@ -84,7 +84,7 @@ namespace ELREVIA.PackageDesigner
         {
             get
             {
-                return PackageDesigner.Properties.Resources.PackageDesignerCommandDescription;
+                return Properties.Resources.PackageDesignerCommandDescription;
             }
         }
 

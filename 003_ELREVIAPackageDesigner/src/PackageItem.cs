@@ -137,18 +137,18 @@ namespace ELREVIA.PackageDesigner
 
             _localization.Serialize(packageElement);
 
-            GetChild(ItemType.General).Serialize(packageElement);
+            this.GetChild(ItemType.General).Serialize(packageElement);
 
             var componentsElement = packageElement.AddElement("Components");
-            foreach (var component in GetChildren(ItemType.Component))
+            foreach (var component in this.GetChildren(ItemType.Component))
             {
                 component.Serialize(componentsElement);
             }
             // The third-party licenses item is written inside Components, after the real
             // components. On reading, it is recognized again by the component name "License".
-            GetChild(ItemType.ThirdPartyLicenses).Serialize(componentsElement);
+            this.GetChild(ItemType.ThirdPartyLicenses).Serialize(componentsElement);
 
-            var packageReferences = GetChild(ItemType.PackageReferences);
+            var packageReferences = this.GetChild(ItemType.PackageReferences);
             // An empty reference list or an empty directory-definitions list is omitted from the
             // manifest.
             if (packageReferences.Children.Count > 0)
@@ -156,7 +156,7 @@ namespace ELREVIA.PackageDesigner
                 packageReferences.Serialize(packageElement);
             }
 
-            var targetDirectoryDefinition = GetChild(ItemType.TargetDirectoryDefinitions);
+            var targetDirectoryDefinition = this.GetChild(ItemType.TargetDirectoryDefinitions);
             if (targetDirectoryDefinition.Children.Count > 0)
             {
                 targetDirectoryDefinition.Serialize(packageElement);
@@ -176,17 +176,17 @@ namespace ELREVIA.PackageDesigner
 
             _localization.Deserialize(element.Element(_localization.SerializationName));
 
-            GetChild(ItemType.General)
+            this.GetChild(ItemType.General)
                 .Deserialize(element.Element("General"));
 
             var packageReferencesElement = element.Element("PackageReferences");
             if (packageReferencesElement != null && packageReferencesElement.HasElements)
             {
-                GetChild(ItemType.PackageReferences).Deserialize(packageReferencesElement);
+                this.GetChild(ItemType.PackageReferences).Deserialize(packageReferencesElement);
             }
 
             // remove first to keep 3rd party licences item in the list!
-            foreach (var component in GetChildren(ItemType.Component).ToArray())
+            foreach (var component in this.GetChildren(ItemType.Component).ToArray())
             {
                 RemoveChild(component);
             }
@@ -216,11 +216,11 @@ namespace ELREVIA.PackageDesigner
             var targetDirectoryDefintionsElement = element.Element("TargetDirectoryDefinitions");
             if (targetDirectoryDefintionsElement != null && targetDirectoryDefintionsElement.HasElements)
             {
-                GetChild(ItemType.TargetDirectoryDefinitions).Deserialize(targetDirectoryDefintionsElement);
+                this.GetChild(ItemType.TargetDirectoryDefinitions).Deserialize(targetDirectoryDefintionsElement);
             }
 
             // Release notes read from the package element itself, not from a child element.
-            GetChild(ItemType.ReleaseNotes).Deserialize(element);
+            this.GetChild(ItemType.ReleaseNotes).Deserialize(element);
 
             var items = Children.OfType<IItemWithIdProperty>()
                 .Traverse(c => c.Children.OfType<IItemWithIdProperty>());
@@ -325,7 +325,7 @@ namespace ELREVIA.PackageDesigner
             ItemType itemType
             , string displayName
             , Type type
-            , string serializationName
+            , string serializationName = null
             , System.Drawing.Icon icon = null)
         {
             ItemType = itemType;

@@ -1,4 +1,3 @@
-using ELREVIA.PackageDesigner.BusinessLogic;
 using _3S.ElreVia.Core.Messages;
 using _3S.ElreVia.Utilities;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
     public sealed class BooleanPropertyValue : TypedProperty<bool?>
     {
         public BooleanPropertyValue(string name, string description, bool required, bool serializable,
-            string serializationName, bool? defaultValue)
+            string serializationName, bool? defaultValue = null)
             : base(name, description, required, serializable, serializationName)
         {
             Data = defaultValue;

@@ -16,7 +16,7 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
 		/// <param name="localization">Localization object for popup name entries, used only if isPopup is true.</param>
 		/// <param name="isPopup">True if command is in popup, false if command is positional</param>
 		/// <param name="isRequired">Is property required</param>
-		public InsertionPositionProperty(string desc, IPackageLocalization localization, bool isPopup, bool isRequired)
+		public InsertionPositionProperty(string desc, IPackageLocalization localization, bool isPopup = false, bool isRequired = false)
 			: base(Resources.InsertionPosition, desc, isRequired, true, "InsertionPosition")
 		{
 			// Where is required and starts at Last.

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ELREVIA.PackageDesigner.ModelObjects;
 
 namespace ELREVIA.PackageDesigner.DesignerProperties
 {

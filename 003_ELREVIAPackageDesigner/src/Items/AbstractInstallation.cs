@@ -29,7 +29,7 @@ namespace ELREVIA.PackageDesigner.Items
 
         #region IPackageDesignerItem implementations
 
-        public override string NodeInfo => GetPropertyValue("FileName");
+        public override string NodeInfo => this.GetPropertyValue("FileName");
 
         #endregion
 
@@ -54,8 +54,8 @@ namespace ELREVIA.PackageDesigner.Items
 
         public override Cardinality AllowedChildCount(ItemType itemType)
         {
-            return itemType == ItemType.ExitPackageCommandDependency
-                || itemType == ItemType.EnvironmentVariableDependency
+            return itemType == ItemType.Exit
+                || itemType == ItemType.EnvironmentVariable
                 ? Cardinality.ZeroOrMore
                 : Cardinality.Zero;
         }

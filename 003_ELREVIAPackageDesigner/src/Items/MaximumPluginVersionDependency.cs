@@ -35,9 +35,9 @@ namespace ELREVIA.PackageDesigner.Items
         {
             // Editing the plug-in or version asks listeners to raise the package's required
             // installer version, because this item needs a newer package manager.
-            if (GetProperty("PlugIn", out TextPropertyValue guidTextValue))
+            if (this.GetProperty("PlugIn", out TextPropertyValue guidTextValue))
                 guidTextValue.PropertyChanged += TextValueOnPropertyChanged;
-            if (GetProperty("Version", out TextPropertyValue versionTextValue))
+            if (this.GetProperty("Version", out TextPropertyValue versionTextValue))
                 versionTextValue.PropertyChanged += TextValueOnPropertyChanged;
         }
         #endregion

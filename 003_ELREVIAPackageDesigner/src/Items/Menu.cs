@@ -3,6 +3,7 @@ namespace ELREVIA.PackageDesigner.Items
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Xml.Linq;
+    using Shortcut = System.Windows.Forms.Shortcut;
     using _3S.ElreVia.Core.Messages;
     using CommunityToolkit.Mvvm.Messaging;
     using DesignerProperties;

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 using _3S.ElreVia.Core.Messages;
 using _3S.ElreVia.Utilities;

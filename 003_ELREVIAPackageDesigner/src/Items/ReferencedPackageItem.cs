@@ -3,6 +3,7 @@ using ELREVIA.PackageDesigner.Properties;
 using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 
 namespace ELREVIA.PackageDesigner.Items

@@ -20,8 +20,8 @@ public sealed class ReleaseNoteItem : PackageDesignerItem
 
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService)
     {
-        yield return new SelectionPropertyValue(Resources.CultureString, Resources.Desc_Culture_ReleaseNote, isOptional: false, isReadOnly: false, "Culture", null, GetAvailableCulturesAndNeutral());
-        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_ReleaseNote, isOptional: true, isReadOnly: false, "Path", "Release note files (*.html)|*.html", null, dialogService, isPathRelative: false);
+        yield return new SelectionPropertyValue(Resources.CultureString, Resources.Desc_Culture_ReleaseNote, false, false, "Culture", null, GetAvailableCulturesAndNeutral());
+        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_ReleaseNote, true, false, "Path", "Release note files (*.html)|*.html", null, dialogService, false);
     }
 
     /// <summary>

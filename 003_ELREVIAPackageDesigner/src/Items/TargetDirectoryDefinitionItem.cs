@@ -64,12 +64,12 @@ public sealed class TargetDirectoryDefinitionItem : PackageDesignerItem
     {
         return new List<IPropertyValue>
         {
-            new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, isOptional: false, isReadOnly: true, "Annotation"),
-            new IntegerProperty(Resources.ID, Resources.TargetDirDef_Id_Desc, isOptional: true, isReadOnly: true, "Id"),
-            new LocalizableStringProperty(Resources.Name, Resources.TargetDirDef_Name_Desc, isOptional: true, isReadOnly: true, "Name", localization),
-            new LocalizableStringProperty(Resources.Description, Resources.TargetDirDef_Desc_Desc, isOptional: false, isReadOnly: true, "Description", localization),
-            new BooleanPropertyValue(Resources.TargetDirDef_PromptUser, Resources.TargetDirDef_PromptUser_Desc, isOptional: false, isReadOnly: true, "PromptUser", true),
-            new TextPropertyValue(Resources.TargetDirDef_DefaultValue, Resources.TargetDirDef_DefaultValue_Desc, isOptional: true, isReadOnly: true, "DefaultValue")
+            new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation"),
+            new IntegerProperty(Resources.ID, Resources.TargetDirDef_Id_Desc, true, true, "Id"),
+            new LocalizableStringProperty(Resources.Name, Resources.TargetDirDef_Name_Desc, true, true, "Name", localization),
+            new LocalizableStringProperty(Resources.Description, Resources.TargetDirDef_Desc_Desc, false, true, "Description", localization),
+            new BooleanPropertyValue(Resources.TargetDirDef_PromptUser, Resources.TargetDirDef_PromptUser_Desc, false, true, "PromptUser", true),
+            new TextPropertyValue(Resources.TargetDirDef_DefaultValue, Resources.TargetDirDef_DefaultValue_Desc, true, true, "DefaultValue")
         };
     }
 }

@@ -120,6 +120,6 @@ public sealed class ThirdPartyLicenseItem : AbstractPathBasedItem
 
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService)
     {
-        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_ThirdPartyLicense, isOptional: false, isReadOnly: false, "Path", "zip files (*.zip)|*.zip", null, dialogService, isPathRelative: true);
+        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_ThirdPartyLicense, false, false, "Path", "zip files (*.zip)|*.zip", null, dialogService, true);
     }
 }

@@ -67,13 +67,13 @@ public sealed class VisualizationExtensionItem : AbstractPathBasedItem
     /// </summary>
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService, string annotation, string vendor, string name, string repo, string version, string path, bool? html5control)
     {
-        yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, isOptional: false, isReadOnly: true, "Annotation", annotation);
-        yield return new TextPropertyValue(Resources.Repository, Resources.Desc_VisualizationExtension_Repository, isOptional: true, isReadOnly: true, "Repository", repo);
-        yield return new TextPropertyValue(Resources.Company, Resources.Desc_VisualizationExtension_Company, isOptional: true, isReadOnly: true, "Company", vendor);
-        yield return new TextPropertyValue(Resources.Version, Resources.Desc_VisuExtension_Version, isOptional: true, isReadOnly: true, "Version", version);
-        yield return new TextPropertyValue(Resources.Name, Resources.Desc_VisualizationExtension_Name, isOptional: true, isReadOnly: true, "Name", name);
-        yield return new FolderPropertyValue(Resources.PathName, Resources.Desc_VisualizationExtension_Path, isOptional: true, isReadOnly: true, "Path", dialogService, path, isPathRelative: true);
-        yield return new BooleanPropertyValue(Resources.Html5Control, Resources.Desc_VisualizationExtension_Html5Control, isOptional: false, isReadOnly: true, "Html5Control", html5control);
+        yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation", annotation);
+        yield return new TextPropertyValue(Resources.Repository, Resources.Desc_VisualizationExtension_Repository, true, true, "Repository", repo);
+        yield return new TextPropertyValue(Resources.Company, Resources.Desc_VisualizationExtension_Company, true, true, "Company", vendor);
+        yield return new TextPropertyValue(Resources.Version, Resources.Desc_VisuExtension_Version, true, true, "Version", version);
+        yield return new TextPropertyValue(Resources.Name, Resources.Desc_VisualizationExtension_Name, true, true, "Name", name);
+        yield return new FolderPropertyValue(Resources.PathName, Resources.Desc_VisualizationExtension_Path, true, true, "Path", dialogService, path, true);
+        yield return new BooleanPropertyValue(Resources.Html5Control, Resources.Desc_VisualizationExtension_Html5Control, false, true, "Html5Control", html5control);
     }
 
     private void Html5ControlPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -32,9 +32,9 @@ public sealed class VisualizationStyleItem : AbstractPathBasedItem
 
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService, string anno, string visuStyle)
     {
-        yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, isOptional: false, isReadOnly: true, "Annotation", anno);
+        yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation", anno);
         // The dialog filter limits the choice to .xml files. The path is stored relative to the
         // package.
-        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_VisuStyle, isOptional: true, isReadOnly: true, "Path", "Visualization style files (*.xml)|*.xml", visuStyle, dialogService, isPathRelative: true);
+        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_VisuStyle, true, true, "Path", "Visualization style files (*.xml)|*.xml", visuStyle, dialogService, true);
     }
 }

@@ -89,7 +89,7 @@ namespace ELREVIA.PackageDesigner.Utils
             return sb.ToString();
         }
 
-        internal static void CopyFolder(string sourceFolder, string destFolder)
+        internal static void CopyFolder(this string sourceFolder, string destFolder)
         {
             if (!Directory.Exists(destFolder))
                 Directory.CreateDirectory(destFolder);

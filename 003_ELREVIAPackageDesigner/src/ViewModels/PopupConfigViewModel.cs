@@ -8,6 +8,7 @@ using _3S.ElreVia.Core.Views;
 
 namespace ELREVIA.PackageDesigner.ViewModels
 {
+    using PackageDesigner = global::ELREVIA.PackageDesigner;
     public sealed class PopupConfigViewModel : MenuItemConfigViewModel
     {
         #region Fields

@@ -26,7 +26,7 @@ namespace ELREVIA.PackageDesigner.Views
 			// Setting DialogResult to true closes the window, so the check must come before it.
 			if (config.GetCommandPosition() is null)
 			{
-				APUtils.ShowErrorMessage(Resources.Error_NoCommandPositionSpecified, "InsertionPathEditor_NoCommand");
+				APUtils.ShowErrorMessage(Properties.Resources.Error_NoCommandPositionSpecified, "InsertionPathEditor_NoCommand");
 				return;
 			}
 			this.DialogResult = true;

@@ -52,7 +52,7 @@ namespace ELREVIA.PackageDesigner.Views
         {
             // The filter offers .pfx files first; an unselected file leaves the text box as it
             // was.
-            if (_dialogService.SelectFile(out var file, out _, "PKCS#12 files|*.pfx|All Files|*.*", FileOpenFlags.FileMustExist))
+            if (_dialogService.SelectFile(out var file, out _, "PKCS#12 files|*.pfx|All Files|*.*"))
             {
                 pkcs12FileTextBox.Text = file.FullName;
             }

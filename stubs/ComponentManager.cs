@@ -1,0 +1,108 @@
+// Host stand-in: the host IDE's component manager, which knows the plug-in assemblies and resolves what they
+// reference. The stand-in reads an assembly's own references from the file.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace _3S.ElreVia.Core.Components
+{
+	public class FileIsNotAPlugInException : Exception
+	{
+		public FileIsNotAPlugInException(string message, Exception reason)
+			: base(message, reason) => Reason = reason;
+
+		/// <summary>Why the file is no plug-in, e.g. a BadImageFormatException for a file that is no .NET assembly.</summary>
+		public Exception Reason { get; }
+	}
+
+	public class ComponentManager
+	{
+		public static ComponentManager Singleton { get; } = new ComponentManager();
+
+		/// <summary>The plug-in's assembly name; throws FileIsNotAPlugInException for a file that is no .NET assembly.</summary>
+		public AssemblyName GetPlugInInformation(string path)
+		{
+			try
+			{
+				return AssemblyName.GetAssemblyName(path);
+			}
+			catch (BadImageFormatException ex)
+			{
+				throw new FileIsNotAPlugInException($"'{path}' is not a plug-in: {ex.Message}", ex);
+			}
+		}
+
+		/// <summary>
+		/// The assemblies the plug-in references, except those of the framework: found next to the plug-in, or not
+		/// found (these are also given in unresolved).
+		/// </summary>
+		public ICollection<ReferencedAssembly> ResolvePluginDependencies(string path, out ICollection<ReferencedAssembly> unresolved)
+		{
+			GetPlugInInformation(path);
+			var result = new List<ReferencedAssembly>();
+			unresolved = new List<ReferencedAssembly>();
+			var folder = Path.GetDirectoryName(Path.GetFullPath(path));
+			foreach (var reference in Assembly.ReflectionOnlyLoadFrom(path).GetReferencedAssemblies())
+			{
+				var location = Path.Combine(folder, reference.Name + ".dll");
+				if (File.Exists(location))
+				{
+					result.Add(new ReferencedAssembly(ReferencedAssembly.AssemblyResolutionType.AlreadyInSameDir, location, $"{reference.Name} lies next to the plug-in."));
+				}
+				else if (!IsFrameworkAssembly(reference))
+				{
+					var missing = new ReferencedAssembly(ReferencedAssembly.AssemblyResolutionType.NotFound, null, $"The referenced assembly {reference.FullName} was not found.");
+					result.Add(missing);
+					unresolved.Add(missing);
+				}
+			}
+			return result;
+		}
+
+		private static bool IsFrameworkAssembly(AssemblyName reference)
+		{
+			try
+			{
+				return Assembly.ReflectionOnlyLoad(reference.FullName).GlobalAssemblyCache;
+			}
+			catch (Exception ex) when (ex is IOException || ex is BadImageFormatException)
+			{
+				return false;
+			}
+		}
+
+		public class ReferencedAssembly
+		{
+			public enum AssemblyResolutionType
+			{
+				InAttributedDir,
+				InSystemDir,
+				AlreadyInSameDir,
+				NotFound,
+			}
+
+			public class RelatedFile
+			{
+				/// <summary>The file's path relative to the assembly's folder, backslash-separated.</summary>
+				public string RelPath { get; set; }
+			}
+
+			public ReferencedAssembly(AssemblyResolutionType resolutionType, string location, string explanation)
+			{
+				ResolutionType = resolutionType;
+				Location = location;
+				Explanation = explanation;
+			}
+
+			public AssemblyResolutionType ResolutionType { get; }
+
+			public string Location { get; }
+
+			public string Explanation { get; }
+
+			/// <summary>Files that belong to the assembly (satellite assemblies and the like); the stand-in finds none.</summary>
+			public List<RelatedFile> RelatedFiles { get; } = new List<RelatedFile>();
+		}
+	}
+}
