@@ -7,6 +7,15 @@ using System.Reflection;
 
 namespace _3S.ElreVia.Core.Components
 {
+	/// <summary>Marks an assembly as a plug-in and gives its type GUID.</summary>
+	[AttributeUsage(AttributeTargets.Assembly)]
+	public sealed class PlugInGuidAttribute : Attribute
+	{
+		public PlugInGuidAttribute(string guid) => Guid = new Guid(guid);
+
+		public Guid Guid { get; }
+	}
+
 	public class FileIsNotAPlugInException : Exception
 	{
 		public FileIsNotAPlugInException(string message, Exception reason)
