@@ -23,6 +23,7 @@ namespace ElreVia.Tests
         public const string PlugInGuid = "5b1e7c2a-93d4-4f0e-a6b8-2c7d91e04f53";
 
         private readonly Engine _engine = new Engine();
+        private readonly MessageStorage _messages = new MessageStorage();
         private readonly TestDialogService _dialogs = new TestDialogService();
         private readonly PackageDesignerViewModel _viewModel;
 
@@ -31,7 +32,7 @@ namespace ElreVia.Tests
             ComponentModel.Singleton.Clear();
             ComponentModel.Singleton.Register(_engine);
             ComponentModel.Singleton.Register(new MessageService());
-            ComponentModel.Singleton.Register(new MessageStorage());
+            ComponentModel.Singleton.Register(_messages);
             ComponentModel.Singleton.Register(new PackageEngine());
             _viewModel = new PackageDesignerViewModel(new WeakReferenceMessenger(), _dialogs);
         }
@@ -52,6 +53,21 @@ namespace ElreVia.Tests
                 },
                 _viewModel.Package.Children.Select(c => c.ItemType).ToArray());
             Assert.True(_viewModel.SaveCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public async Task CheckRunsAsALengthyOperationAndStoresItsMessages()
+        {
+            await _viewModel.NewCommand.ExecuteAsync(null);
+            await _viewModel.CheckCommand.ExecuteAsync(null);
+
+            var operation = Assert.Single(_engine.LengthyOperations);
+            Assert.Equal(new[] { ELREVIA.PackageDesigner.Properties.Resources.CheckingPackage }, operation.Tasks);
+            Assert.True(operation.Finished);
+            Assert.False(operation.Abortable);
+            // A new package lacks its required general properties, so the check reports errors.
+            Assert.NotEmpty(_messages.GetMessages(PackageDesignerMessageCategory.Singleton));
+            Assert.Empty(_dialogs.Errors);
         }
 
         [Fact]
