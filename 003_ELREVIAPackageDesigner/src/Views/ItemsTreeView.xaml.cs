@@ -261,6 +261,20 @@ namespace ELREVIA.PackageDesigner.Views
             _clipboardItem = default((Guid, IPackageDesignerItem));
         }
 
+        /// <summary>
+        /// A right click selects and focuses the item first, so the entries of its context menu
+        /// act on that item; handled here so the outer items keep their state.
+        /// </summary>
+        private void ItemMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (sender is TreeViewItem item)
+            {
+                item.IsSelected = true;
+                item.Focus();
+                e.Handled = true;
+            }
+        }
+
         private void HandleCanCopy(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = SelectedItem is IPackageDesignerItem;

@@ -7,11 +7,13 @@ namespace ELREVIA.PackageDesigner.Views
 	public partial class PackageDesignerView
 	{
 		/// <summary>
-		/// The item tree is declared entirely in XAML.
+		/// The toolbar, item tree and item editor are declared in XAML; they all bind to this new
+		/// view model.
 		/// </summary>
 		public PackageDesignerView()
 		{
 			InitializeComponent();
+			DataContext = new PackageDesignerViewModel();
 		}
 	}
 }
