@@ -93,7 +93,8 @@ namespace ElreVia.Tests
     /// <summary>The user's steps on 003's item tree: open, add through the context menu, fill in, save.</summary>
     internal static class ItemTree
     {
-        private static readonly ItemProvider Names = new ItemProvider(new WeakReferenceMessenger());
+        /// <summary>A provider of 003's own, for the names of the context-menu entries and for items made without the menu.</summary>
+        public static readonly ItemProvider Provider = new ItemProvider(new WeakReferenceMessenger());
 
         /// <summary>A package as the view model's New or Open makes it: from the manifest in the working directory, if any.</summary>
         public static PackageItem Open(string workingDirectory)
@@ -120,7 +121,7 @@ namespace ElreVia.Tests
         public static IPackageDesignerItem Add(this IPackageDesignerItem parent, ItemType type)
         {
             var before = parent.Children.ToList();
-            parent.ContextMenuItems.Single(c => c.Name == Names.GetStandardName(type)).Command.Execute(null);
+            parent.ContextMenuItems.Single(c => c.Name == Provider.GetStandardName(type)).Command.Execute(null);
             return parent.Children.Except(before).Single();
         }
 

@@ -224,7 +224,7 @@ namespace ELREVIA.PackageDesigner.Items
 
 			// Assign new Ids to all nested items
 			foreach (var item in clone.Children.OfType<IItemWithIdProperty>().Traverse(c => c.Children.OfType<IItemWithIdProperty>()))
-				item.Id = _context.NewId();
+				item.Id = ((PackageDesignerItem)clone)._context.NewId();
 
 			return clone;
 		}

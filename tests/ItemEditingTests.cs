@@ -1,0 +1,140 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using _3S.ElreVia.Core;
+using _3S.ElreVia.Core.ComponentModel;
+using _3S.ElreVia.HostStandIn;
+using ELREVIA.PackageDesigner;
+using ELREVIA.PackageDesigner.Items;
+using Xunit;
+
+namespace ElreVia.Tests
+{
+    /// <summary>Editing 003's item tree: context menus, moving and copying, properties and localization.</summary>
+    public sealed class ItemEditingTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ItemEditingTests-" + Guid.NewGuid().ToString("N"));
+
+        public ItemEditingTests()
+        {
+            ComponentModel.Singleton.Clear();
+            ComponentModel.Singleton.Register(new Engine());
+            ComponentModel.Singleton.Register(new MessageService());
+            ComponentModel.Singleton.Register(new MessageStorage());
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose() => Directory.Delete(_folder, true);
+
+        [Fact]
+        public void ContextMenusOfferTheAllowedTypesAndAddTheItemSelectedAndExpanded()
+        {
+            var package = ItemTree.Open(null);
+            var component = package.GetChild(ItemType.Component);
+            var call = component.Add(ItemType.ExternalCall);
+
+            Assert.Equal(Names(ItemType.Component), Menu(package));
+            Assert.Equal(Names(ItemType.Component, ItemType.PlugIn, ItemType.ProfileChange, ItemType.Library, ItemType.File,
+                ItemType.Folder, ItemType.DeviceDescription, ItemType.Profile, ItemType.LibraryProfile, ItemType.OnlineHelpFile,
+                ItemType.OnlineHelpMerge, ItemType.OnlineHelpStructure, ItemType.Dependencies, ItemType.AddMenuCommand,
+                ItemType.AddToolbarCommand, ItemType.AssignShortcut, ItemType.VisualizationStyle, ItemType.VisualizationExtension,
+                ItemType.Link, ItemType.ExternalCall), Menu(component));
+            Assert.Equal(Names(ItemType.Installation, ItemType.Uninstallation), Menu(call));
+            Assert.Equal(Names(ItemType.EnvironmentVariable, ItemType.Exit), Menu(call.GetChild(ItemType.Installation)));
+            Assert.Equal(Names(ItemType.TargetDirectoryDefinition), Menu(package.GetChild(ItemType.TargetDirectoryDefinitions)));
+            Assert.Equal(Names(ItemType.ReleaseNotesLocalization), Menu(package.GetChild(ItemType.ReleaseNotes)));
+            Assert.Empty(Menu(package.GetChild(ItemType.General)));
+            Assert.Empty(Menu(call.GetChild(ItemType.Installation).Add(ItemType.Exit)));
+
+            // The item added is selected and expanded, and so is every item above it.
+            var file = component.Add(ItemType.File);
+            Assert.True(file.IsSelected && file.IsExpanded && component.IsExpanded && package.IsExpanded);
+
+            // An external call starts with its installation, which it allows once: a second one is refused.
+            var addInstallation = call.ContextMenuItems.Single(c => c.Name == Names(ItemType.Installation)[0]).Command;
+            Assert.False(addInstallation.CanExecute(null));
+            addInstallation.Execute(null);
+            Assert.Throws<SerializationException>(() => ItemTree.Provider.CreatePackageDesignerItem(ItemType.Installation, call));
+            var otherCall = component.Add(ItemType.ExternalCall);
+            var otherInstallation = otherCall.GetChild(ItemType.Installation);
+            call.AddChild(otherInstallation);
+            Assert.Same(otherCall, otherInstallation.Parent);
+            Assert.Single(call.GetChildren(ItemType.Installation));
+            var addUninstallation = call.ContextMenuItems.Single(c => c.Name == Names(ItemType.Uninstallation)[0]).Command;
+            Assert.True(addUninstallation.CanExecute(null));
+            call.Add(ItemType.Uninstallation);
+            Assert.False(addUninstallation.CanExecute(null));
+
+            // A mandatory section stays.
+            var general = package.GetChild(ItemType.General);
+            Assert.False(package.CanRemoveChild(general));
+            package.RemoveChild(general);
+            Assert.Same(package, general.Parent);
+            Assert.Contains(general, package.Children);
+
+            // Components stay ahead of the other children: a new one goes behind the components.
+            var second = package.Add(ItemType.Component);
+            Assert.Equal("General Component Component StringTable",
+                string.Join(" ", package.Children.Take(4).Select(c => c.ItemType)));
+            Assert.Same(second, package.Children[2]);
+            var child = component.Add(ItemType.Component);
+            Assert.Same(child, component.Children[0]);
+            Assert.True(package.CanRemoveChild(second));
+            package.RemoveChild(second);
+            Assert.Null(second.Parent);
+            Assert.DoesNotContain(second, package.Children);
+        }
+
+        [Fact]
+        public void MoveToMovesCopiesWithNewIdsAndInsertsBesideTheTarget()
+        {
+            var package = ItemTree.Open(null);
+            var first = (ComponentItem)package.GetChild(ItemType.Component);
+            var second = (ComponentItem)package.Add(ItemType.Component);
+            var file = (FileItem)first.Add(ItemType.File);
+            var other = (FileItem)second.Add(ItemType.File);
+
+            // The target takes the item as its child.
+            Assert.True(file.MoveTo(second, false));
+            Assert.Same(second, file.Parent);
+            Assert.Empty(first.Children);
+            Assert.Equal(new[] { other, file }, second.Children);
+
+            // A file takes no children: the item goes in beside the target, before it.
+            Assert.True(file.MoveTo(other, false));
+            Assert.Equal(new[] { file, other }, second.Children);
+
+            // A copy leaves the source in place; the copy and everything in it get new ids.
+            Assert.True(second.MoveTo(first, true));
+            var copy = (ComponentItem)first.Children.Single();
+            Assert.Equal(new[] { file, other }, second.Children);
+            Assert.Equal(2, copy.Children.OfType<FileItem>().Count());
+            var ids = new[] { first, second, copy }.Concat<IItemWithIdProperty>(second.Children.Concat(copy.Children).OfType<FileItem>()).Select(i => i.Id).ToList();
+            Assert.Equal(ids.Count, ids.Distinct().Count());
+
+            // An item cannot go into itself or below itself.
+            Assert.False(first.MoveTo(copy, false));
+            Assert.Same(first, copy.Parent);
+
+            // Items read back from a manifest are given no ids of their own; a copy of them still gets new ones.
+            ItemTree.Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
+            foreach (var item in package.Children.OfType<ComponentItem>().ToList())
+                package.RemoveChild(item);
+            var top = package.Add(ItemType.Component);
+            var nested = top.Add(ItemType.Component);
+            ItemTree.Set(top, "Name", "A");
+            ItemTree.Set(nested, "Name", "B");
+            ItemTree.Set(nested.Add(ItemType.Component), "Name", "C");
+            ItemTree.Set(nested.Add(ItemType.Component), "Name", "D");
+            var opened = ItemTree.SaveAndOpen(package, _folder).GetChild(ItemType.Component);
+            Assert.True(opened.Children[0].MoveTo(opened, true));
+            Assert.Equal(2, opened.Children.Count);
+            Assert.Empty(opened.Parent.Check());
+        }
+
+        private static string[] Names(params ItemType[] types) => types.Select(ItemTree.Provider.GetStandardName).ToArray();
+
+        private static string[] Menu(IPackageDesignerItem item) => item.ContextMenuItems.Select(c => c.Name).ToArray();
+    }
+}
