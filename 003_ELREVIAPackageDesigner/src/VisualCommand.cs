@@ -21,7 +21,7 @@ namespace ELREVIA.PackageDesigner
         {
             Name = name;
 
-            _command = new RelayCommand<object>(execute, canExecute);
+            _command = canExecute == null ? new RelayCommand<object>(execute) : new RelayCommand<object>(execute, canExecute);
         }
 
         /// <summary>
