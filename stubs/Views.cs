@@ -174,4 +174,39 @@ namespace _3S.ElreVia.HostStandIn
 
 		public IMenuConfiguration LoadMenuConfiguration(string profileName, string fileName) => this;
 	}
+
+	/// <summary>A popup of the host's menu: its entries, its names by culture and the name for other cultures.</summary>
+	public class PopupMenuItem : IPopupMenuItem
+	{
+		public PopupMenuItem(string defaultName, params IMenuItemBase[] items)
+		{
+			DefaultName = defaultName;
+			Items = items;
+		}
+
+		public IEnumerable<IMenuItemBase> Items { get; }
+
+		public IDictionary<CultureInfo, string> LocalizedNames { get; } = new Dictionary<CultureInfo, string>();
+
+		public string DefaultName { get; }
+	}
+
+	/// <summary>A command of the host's menu.</summary>
+	public class CommandMenuItem : ICommandMenuItem
+	{
+		public CommandMenuItem(Guid commandGuid, string name)
+		{
+			CommandGuid = commandGuid;
+			Name = name;
+		}
+
+		public Guid CommandGuid { get; }
+
+		public string Name { get; }
+	}
+
+	/// <summary>A separator line of the host's menu.</summary>
+	public class SeparatorMenuItem : IMenuItemBase
+	{
+	}
 }
