@@ -53,6 +53,8 @@ namespace ELREVIA.PackageDesigner.ViewModels
             InsertBelow(new CommandConfigViewModel(_localization, Parent, null), this);
         }
 
+        public override string ToString() => DisplayName;
+
         protected override string GetDisplayName() => _command != null ? _command.Name : Resources.Placeholder_CommandInsertionPoint;
     }
 }

@@ -45,10 +45,33 @@ namespace ELREVIA.PackageDesigner.ViewModels
         /// </summary>
         public string DisplayName => GetDisplayName();
 
+        /// <summary>
+        /// The selected nodes form one path from the root: selecting a node puts its parents on the path and takes the
+        /// nodes beside it and below it off. The parents are marked quietly, as the tree view shows one selected node.
+        /// </summary>
         public bool IsSelected
         {
             get => _isSelected;
-            set => SetProperty(ref _isSelected, value);
+            set
+            {
+                if (value)
+                {
+                    foreach (var child in Items)
+                        child.Deselect();
+                    for (var node = this; node.Parent != null; node = node.Parent)
+                    {
+                        foreach (var sibling in node.Parent.Items.Where(i => i != node))
+                            sibling.Deselect();
+                        node.Parent._isSelected = true;
+                    }
+                    SetProperty(ref _isSelected, true);
+                }
+                // The tree view deselects the old node after selecting the new one: a parent of the new one stays.
+                else if (!Items.Any(i => i._isSelected))
+                {
+                    SetProperty(ref _isSelected, false);
+                }
+            }
         }
 
         public virtual bool IsSelectable => false;
@@ -144,6 +167,13 @@ namespace ELREVIA.PackageDesigner.ViewModels
         protected abstract string GetDisplayName();
 
         protected virtual LocalizableString CreateLocalizedName() => Name.SelectedLocalization;
+
+        private void Deselect()
+        {
+            foreach (var child in Items)
+                child.Deselect();
+            SetProperty(ref _isSelected, false, nameof(IsSelected));
+        }
 
         private static bool IsAnchor(MenuItemConfigViewModel item) => !item.IsUserItem && !item.IsSeparator;
     }
