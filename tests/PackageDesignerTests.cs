@@ -53,6 +53,13 @@ namespace ElreVia.Tests
                 },
                 _viewModel.Package.Children.Select(c => c.ItemType).ToArray());
             Assert.True(_viewModel.SaveCommand.CanExecute(null));
+
+            // Each new package gets a fresh GUID as its Id (the user declines saving the first).
+            var id = _viewModel.Package.GetChild(ItemType.General).GetPropertyValue("Id");
+            Assert.True(System.Guid.TryParse(id, out _));
+            _dialogs.Answers.Enqueue(PromptResult.No);
+            await _viewModel.NewCommand.ExecuteAsync(null);
+            Assert.NotEqual(id, _viewModel.Package.GetChild(ItemType.General).GetPropertyValue("Id"));
         }
 
         [Fact]

@@ -5,22 +5,36 @@ using ELREVIA.PackageDesigner;
 
 namespace ElreVia.Tests
 {
-    /// <summary>Answers every dialog as if the user cancelled it, and keeps the errors shown.</summary>
+    /// <summary>
+    /// Answers every dialog as if the user cancelled it, unless a test set an answer: the file to open or save, the
+    /// prompt answers in order, the signing configuration. Keeps the errors and prompts shown.
+    /// </summary>
     internal sealed class TestDialogService : IDialogService
     {
         public List<string> Errors { get; } = new List<string>();
 
+        public List<string> Prompts { get; } = new List<string>();
+
+        public string OpenFile { get; set; }
+
+        public string SaveAsFile { get; set; }
+
+        public Queue<PromptResult> Answers { get; } = new Queue<PromptResult>();
+
+        /// <summary>The signing configuration the user enters (file, password, time stamp URL); null cancels.</summary>
+        public string[] Signing { get; set; }
+
         public bool SelectFile(out FileInfo file, out int filterIndex, string filter = null, int defaultFilterIndex = 1)
         {
-            file = null;
+            file = OpenFile == null ? null : new FileInfo(OpenFile);
             filterIndex = defaultFilterIndex;
-            return false;
+            return file != null;
         }
 
         public bool SaveFile(out FileInfo file, string filter)
         {
-            file = null;
-            return false;
+            file = SaveAsFile == null ? null : new FileInfo(SaveAsFile);
+            return file != null;
         }
 
         public bool SelectDirectory(out DirectoryInfo directory)
@@ -33,8 +47,22 @@ namespace ElreVia.Tests
 
         public void ShowErrorMessage(string text, string messageKey = null) => Errors.Add(text);
 
-        public PromptResult ShowPromptMessage(string text, PromptChoice choice, PromptResult defaultResult, string messageKey = null) => defaultResult;
+        public PromptResult ShowPromptMessage(string text, PromptChoice choice, PromptResult defaultResult, string messageKey = null)
+        {
+            Prompts.Add(text);
+            return Answers.Count > 0 ? Answers.Dequeue() : defaultResult;
+        }
 
-        public bool UpdateSigningConfiguration(ref string pkcs11File, ref string password, ref string tsaTimestampUrl) => false;
+        public bool UpdateSigningConfiguration(ref string pkcs11File, ref string password, ref string tsaTimestampUrl)
+        {
+            if (Signing == null)
+            {
+                return false;
+            }
+            pkcs11File = Signing[0];
+            password = Signing[1];
+            tsaTimestampUrl = Signing[2];
+            return true;
+        }
     }
 }

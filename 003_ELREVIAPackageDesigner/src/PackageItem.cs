@@ -228,7 +228,7 @@ namespace ELREVIA.PackageDesigner
             // The next ID is one past the largest ID in the whole tree, and a missing ID counts as
             // 0. An empty tree gives 1, and IDs 3 and 7 give 8.
             var maxId = items.Any() ? items.Max(item => item.Id ?? 0) : 0;
-            _context.SetNextId(maxId + 1);
+            _context.SetNextId(maxId);
         }
 
         public override void PackContentToPackage(string baseDir)

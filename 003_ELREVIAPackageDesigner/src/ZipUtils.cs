@@ -17,7 +17,7 @@ namespace ELREVIA.PackageDesigner
             {
                 // The trailing backslash stops a sibling such as C:\out2 from passing the prefix
                 // check for C:\out.
-                string fullExtractDir = Path.GetFullPath(extractDir).TrimEnd('\\') + '\\';
+                string fullExtractDir = Path.GetFullPath(extractDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
                     if (string.IsNullOrEmpty(entry.FullName))
@@ -27,11 +27,11 @@ namespace ELREVIA.PackageDesigner
                     string path = entry.FullName;
 
                     // handle invalid characters like zip builders like PK zip
-                    // which translates all '\' to '/'. For compatibility they will be switched back to '\'.
-                    path = path.Replace('/', '\\');
+                    // which translates all '\' to '/'. For compatibility they will be switched back to the directory separator.
+                    path = path.Replace('/', Path.DirectorySeparatorChar);
                     // A leading backslash makes the path rooted, and Path.Combine would then
                     // discard extractDir.
-                    path = path.TrimStart('\\');
+                    path = path.TrimStart(Path.DirectorySeparatorChar);
 
                     path = Path.Combine(extractDir, path);
 
@@ -45,7 +45,7 @@ namespace ELREVIA.PackageDesigner
                     Directory.CreateDirectory(basePath);
 
                     // directory entries only create the folder
-                    if (basePath.Equals(path.TrimEnd('\\'), StringComparison.InvariantCultureIgnoreCase))
+                    if (basePath.Equals(path.TrimEnd(Path.DirectorySeparatorChar), StringComparison.InvariantCultureIgnoreCase))
                     {
                         continue;
                     }
