@@ -16,6 +16,7 @@ namespace ElreVia.Example
 				["devdesc"] = DevDesc,
 				["resolve"] = Resolve,
 				["metrics"] = Metrics,
+				["batch"] = Batch,
 			};
 			if (args.Length == 0 || !commands.TryGetValue(args[0], out var command))
 			{
