@@ -6,6 +6,7 @@ using _3S.ElreVia.Core;
 using _3S.ElreVia.Core.ComponentModel;
 using _3S.ElreVia.HostStandIn;
 using ELREVIA.PackageDesigner;
+using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
 using Xunit;
 
@@ -131,6 +132,87 @@ namespace ElreVia.Tests
             Assert.True(opened.Children[0].MoveTo(opened, true));
             Assert.Equal(2, opened.Children.Count);
             Assert.Empty(opened.Parent.Check());
+        }
+
+        [Fact]
+        public void EachPropertyKindTakesAValueWritesItToTheManifestAndReadsItBack()
+        {
+            var package = ItemTree.Open(null);
+            ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool" });
+            ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(new LocalizableString { Id = "Readme", Neutral = Source("readme.txt") });
+            ItemTree.Set(package.GetChild(ItemType.General), "Name", "$Title", "Version", "1.2", "ReadMe", "$Readme", "Icon", Source("package.ico"));
+            var component = package.GetChild(ItemType.Component);
+            ItemTree.Set(component, "Name", "$Title", "Selectable", "false", "Icon", Source("component.ico"), "RequiredCompilerVersion", "3.5.18");
+            var profiles = component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children;
+            profiles.Single(p => p.SerializationName == "Hide").Value = "true";
+            profiles.Single(p => p.SerializationName == "Profile").Value = "Standard";
+            var file = component.Add(ItemType.File);
+            ItemTree.Set(file, "TargetFolder", "%AP_ROOT%", "Path", Source("a.txt"));
+            var overwrite = file.Property<ExpandablePropertyValue>("Overwrite").Children;
+            overwrite.Single(p => p.SerializationName == "Option").Value = "TargetVersionGreater";
+            overwrite.Single(p => p.SerializationName == "Version").Value = "1.0";
+            var folder = Path.Combine(_folder, "data");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "table.csv"), "1;2");
+            ItemTree.Set(component.Add(ItemType.Folder), "TargetFolder", "%AP_ROOT%", "Path", folder);
+            var command = Guid.NewGuid();
+            ItemTree.Set(component.Add(ItemType.AssignShortcut), "Command", command.ToString("B").ToUpperInvariant(), "Shortcut", "CtrlS");
+            var install = component.Add(ItemType.ExternalCall).GetChild(ItemType.Installation);
+            ItemTree.Set(install, "FileName", "setup.exe");
+            ItemTree.Set(install.Add(ItemType.EnvironmentVariable), "Name", "TOOL_HOME", "Value", "%AP_ROOT%");
+            ItemTree.Set(install.Add(ItemType.Exit), "Code", " 42");
+            var menu = component.Add(ItemType.AddMenuCommand);
+            ItemTree.Set(menu, "Command", command.ToString(), "Annotation", "menu");
+            var popup = new PopupProperty(null);
+            popup.NameProperty.Value = "Tools";
+            popup.InsertionPositionProperty.WhereProperty.Value = "First";
+            menu.Property<InsertionPath2Property>("InsertionPath2").Add(popup);
+
+            var manifest = package.ToXElement();
+            var opened = ItemTree.SaveAndOpen(package, Path.Combine(_folder, "package"));
+
+            // The manifest's forms: plain text, attributes, nested elements, the GUID's own form, the path in the package.
+            var components = manifest.Element("Components").Element("Component");
+            Assert.Equal("False", (string)components.Element("General").Element("Selectable"));
+            Assert.Equal("Package/Component_0/component.ico", (string)components.Element("General").Element("Icon"));
+            Assert.Equal("Standard", (string)components.Element("ProfileSelectionList").Attribute("Profile"));
+            Assert.Equal("%AP_ROOT%", (string)components.Descendants("EnvironmentVariable").Single().Attribute("Value"));
+            Assert.Equal(command.ToString(), (string)components.Descendants("AssignShortcut").Single().Element("Command"));
+            Assert.Equal("42", (string)components.Descendants("Exit").Single().Element("Code"));
+            Assert.Equal("Tools", (string)components.Descendants("Popup").Single().Element("Name"));
+
+            // Each value read back, in its own type.
+            var general = opened.GetChild(ItemType.General);
+            Assert.Equal(new Version(1, 2), general.Property<VersionProperty>("Version").Data);
+            Assert.Equal("Tool", general.Property<LocalizableStringProperty>("Name").SelectedLocalization?.Neutral);
+            Assert.Equal("Readme", general.Property<LocalizableFileProperty>("ReadMe").SelectedLocalization?.Id);
+            component = opened.GetChild(ItemType.Component);
+            Assert.False(component.Property<BooleanPropertyValue>("Selectable").Data);
+            Assert.Equal(new Version(3, 5, 18), component.Property<VersionProperty>("RequiredCompilerVersion").Data);
+            Assert.Equal(1, component.Property<IdProperty>("Id").Data);
+            foreach (var icon in new[] { general, component }.Select(i => i.Property<FilePropertyValue>("Icon")))
+                Assert.True(File.Exists(icon.Source), icon.Source);
+            Assert.Equal(new[] { "False", "True", "Standard" }, component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children.Select(p => p.Value));
+            file = component.GetChild(ItemType.File);
+            Assert.Equal(new[] { "TargetVersionGreater", "1.0" }, file.Property<ExpandablePropertyValue>("Overwrite").Children.Select(p => p.Value));
+            Assert.Equal("a.txt", File.ReadAllText(file.Property<FilePropertyValue>("Path").Source));
+            Assert.Equal("1;2", File.ReadAllText(Path.Combine(component.GetChild(ItemType.Folder).Property<FolderPropertyValue>("Path").Source, "table.csv")));
+            var shortcut = component.GetChild(ItemType.AssignShortcut);
+            Assert.Equal(command, shortcut.Property<GuidProperty>("Command").Data);
+            Assert.Equal("CtrlS", shortcut.GetPropertyValue("Shortcut"));
+            install = component.GetChild(ItemType.ExternalCall).GetChild(ItemType.Installation);
+            Assert.Equal("TOOL_HOME", install.GetChild(ItemType.EnvironmentVariable).GetPropertyValue("Name"));
+            Assert.Equal(42, install.GetChild(ItemType.Exit).Property<IntegerProperty>("Code").Data);
+            var path = component.GetChild(ItemType.AddMenuCommand).Property<InsertionPath2Property>("InsertionPath2");
+            Assert.Equal("Tools", path.DisplayPath);
+            Assert.Equal(InsertionPosition.First, path.Children.OfType<PopupProperty>().Single().InsertionPositionProperty.WhereProperty.Data);
+        }
+
+        private string Source(string name)
+        {
+            var path = Path.Combine(_folder, name);
+            File.WriteAllText(path, name);
+            return path;
         }
 
         private static string[] Names(params ItemType[] types) => types.Select(ItemTree.Provider.GetStandardName).ToArray();

@@ -92,7 +92,7 @@ namespace ELREVIA.PackageDesigner
 
             foreach (var file in Files.Where(e => !string.IsNullOrWhiteSpace(e.Id) && IsValidId(e.Id)))
             {
-                string relativePath = GetRelativePath(file.Id, "Neutral", file.Neutral);
+                string relativePath = GetRelativePath(file.Id, "neutral", file.Neutral);
 
                 string sourcePath = GetFullPath(file.Neutral, _packageContext.WorkingDirectory);
                 string destPath = GetFullPath(relativePath, baseDir);

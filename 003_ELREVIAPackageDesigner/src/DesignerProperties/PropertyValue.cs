@@ -62,8 +62,8 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
         {
             if (!this.CanSerialize()) return;
             // The form is chosen at write time, and nesting is used only once Children exist.
-            if (IsAttribute) parent.Add(new XAttribute(SerializationName, Value));
-            else if (Children.Count == 0) parent.Add(new XElement(SerializationName, Value));
+            if (IsAttribute) parent.Add(new XAttribute(SerializationName, SerializationValue));
+            else if (Children.Count == 0) parent.Add(new XElement(SerializationName, SerializationValue));
             else this.SerializePropertyWithChildren(parent);
         }
 
