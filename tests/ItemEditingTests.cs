@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Xml.Linq;
 using _3S.ElreVia.Core;
 using _3S.ElreVia.Core.ComponentModel;
 using _3S.ElreVia.HostStandIn;
 using ELREVIA.PackageDesigner;
 using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
+using ELREVIA.PackageDesigner.Properties;
 using Xunit;
 
 namespace ElreVia.Tests
@@ -206,6 +208,74 @@ namespace ElreVia.Tests
             var path = component.GetChild(ItemType.AddMenuCommand).Property<InsertionPath2Property>("InsertionPath2");
             Assert.Equal("Tools", path.DisplayPath);
             Assert.Equal(InsertionPosition.First, path.Children.OfType<PopupProperty>().Single().InsertionPositionProperty.WhereProperty.Data);
+        }
+
+        [Fact]
+        public void CheckReportsRequiredEmptyMalformedAndUnknownValues()
+        {
+            var package = ItemTree.Open(null);
+            ItemTree.Set(package.GetChild(ItemType.General), "Id", "no-guid", "Version", "1.x", "ReadMe", "$Missing");
+            var component = package.GetChild(ItemType.Component);
+            ItemTree.Set(component, "Name", "Main");
+            ItemTree.Set(component.Add(ItemType.ProfileChange), "PlugIn", "{1234}", "Version", "1");
+            var file = component.Add(ItemType.File);
+            ItemTree.Set(file, "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "gone.txt"));
+            file.Property<ExpandablePropertyValue>("Overwrite").Children.First().Value = "TargetVersionGreater";
+            var strings = ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries;
+            strings.Add(new LocalizableString { Id = "Readme", Neutral = "x" });
+            strings.Add(new LocalizableString { Id = "a/b", Neutral = "x" });
+            ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(new LocalizableString { Id = "Readme", Neutral = "readme.txt" });
+
+            var expected = new[]
+            {
+                string.Format(Resources.Required0PropertyEmpty1, Resources.Name, Resources.GeneralItemName),
+                // A version that does not parse leaves the property empty.
+                string.Format(Resources.Required0PropertyEmpty1, Resources.Version, Resources.GeneralItemName),
+                string.Format(Resources.Error_InvalidPackageId_0, "no-guid"),
+                string.Format(Resources.Error_StringId_0_ReferencedByProp_1_DoesNotExist, "$Missing", Resources.ReadMe) + " [ Source: " + Resources.GeneralItemName + " ]",
+                string.Format(Resources.WrongFormat, "{1234}", Resources.ProfileChangeItemPlugInName),
+                string.Format(Resources.WrongFormat, "1", Resources.ProfileChangeVersionName),
+                string.Format(Resources.Error_File0DoesNotExist, Path.Combine(_folder, "gone.txt")),
+                Resources.Error_OverwriteVersionMustBeSet,
+                string.Format(Resources.DuplicateStringId_0, "Readme"),
+                string.Format(Resources.Error_InvalidStringId_0_WithFixHint, "a/b"),
+            };
+            Assert.Equal(expected.OrderBy(t => t), package.Check().Select(m => m.Text).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void LocalizedStringsAndFilesAreWrittenToTheStringsElementPackedAndReadBack()
+        {
+            var package = ItemTree.Open(null);
+            ItemTree.Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
+            ItemTree.Set(package.GetChild(ItemType.Component), "Name", "Main");
+            var strings = (StringTableItem)package.GetChild(ItemType.StringTable);
+            strings.Languages.Add("de");
+            strings.Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool", Localized = { ["de"] = "Werkzeug", ["fr"] = "Outil" } });
+            ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(
+                new LocalizableString { Id = "Readme", Neutral = Source("readme.txt"), Localized = { ["de"] = Source("liesmich.txt") } });
+
+            var opened = ItemTree.SaveAndOpen(package, Path.Combine(_folder, "package"));
+
+            // Only the package's languages are written; a file is stored under its id and culture in the package.
+            var manifest = XDocument.Load(Path.Combine(_folder, "package", "package.manifest")).Root.Element("Strings");
+            Assert.Equal(
+                "<String Id=\"Title\"><Neutral>Tool</Neutral><Localized Culture=\"de\">Werkzeug</Localized></String>" +
+                "<String Id=\"Readme\"><Neutral>LocalizedFiles/Readme/neutral/readme.txt</Neutral>" +
+                "<Localized Culture=\"de\">LocalizedFiles/Readme/de/liesmich.txt</Localized></String>",
+                string.Concat(manifest.Elements().Select(e => e.ToString(SaveOptions.DisableFormatting))));
+            // Read back, an entry whose neutral value is a packed file is a file again; saved again, it is packed again.
+            var again = ItemTree.SaveAndOpen(opened, Path.Combine(_folder, "again"));
+            foreach (var reopened in new[] { opened, again })
+            {
+                var file = ((FileTableItem)reopened.GetChild(ItemType.FileTable)).Entries.Single();
+                Assert.Equal("Readme", file.Id);
+                Assert.Equal("liesmich.txt", File.ReadAllText(Path.Combine(reopened.ExtractionPath, file.Localized["de"])));
+                Assert.Equal("readme.txt", File.ReadAllText(Path.Combine(reopened.ExtractionPath, file.Neutral)));
+                var table = (StringTableItem)reopened.GetChild(ItemType.StringTable);
+                Assert.Equal(new[] { "de" }, table.Languages);
+                Assert.Equal("Werkzeug", table.Entries.Single().Localized["de"]);
+            }
         }
 
         private string Source(string name)
