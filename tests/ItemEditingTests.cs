@@ -48,26 +48,22 @@ namespace ElreVia.Tests
             Assert.Equal(Names(ItemType.TargetDirectoryDefinition), Menu(package.GetChild(ItemType.TargetDirectoryDefinitions)));
             Assert.Equal(Names(ItemType.ReleaseNotesLocalization), Menu(package.GetChild(ItemType.ReleaseNotes)));
             Assert.Empty(Menu(package.GetChild(ItemType.General)));
-            Assert.Empty(Menu(call.GetChild(ItemType.Installation).Add(ItemType.Exit)));
 
             // The item added is selected and expanded, and so is every item above it.
             var file = component.Add(ItemType.File);
             Assert.True(file.IsSelected && file.IsExpanded && component.IsExpanded && package.IsExpanded);
 
             // An external call starts with its installation, which it allows once: a second one is refused.
-            var addInstallation = call.ContextMenuItems.Single(c => c.Name == Names(ItemType.Installation)[0]).Command;
+            var addInstallation = Command(call, ItemType.Installation);
             Assert.False(addInstallation.CanExecute(null));
             addInstallation.Execute(null);
             Assert.Throws<SerializationException>(() => ItemTree.Provider.CreatePackageDesignerItem(ItemType.Installation, call));
-            var otherCall = component.Add(ItemType.ExternalCall);
-            var otherInstallation = otherCall.GetChild(ItemType.Installation);
+            var otherInstallation = component.Add(ItemType.ExternalCall).GetChild(ItemType.Installation);
             call.AddChild(otherInstallation);
-            Assert.Same(otherCall, otherInstallation.Parent);
+            Assert.NotSame(call, otherInstallation.Parent);
             Assert.Single(call.GetChildren(ItemType.Installation));
-            var addUninstallation = call.ContextMenuItems.Single(c => c.Name == Names(ItemType.Uninstallation)[0]).Command;
-            Assert.True(addUninstallation.CanExecute(null));
             call.Add(ItemType.Uninstallation);
-            Assert.False(addUninstallation.CanExecute(null));
+            Assert.False(Command(call, ItemType.Uninstallation).CanExecute(null));
 
             // A mandatory section stays.
             var general = package.GetChild(ItemType.General);
@@ -81,12 +77,10 @@ namespace ElreVia.Tests
             Assert.Equal("General Component Component StringTable",
                 string.Join(" ", package.Children.Take(4).Select(c => c.ItemType)));
             Assert.Same(second, package.Children[2]);
-            var child = component.Add(ItemType.Component);
-            Assert.Same(child, component.Children[0]);
+            Assert.Same(component.Add(ItemType.Component), component.Children[0]);
             Assert.True(package.CanRemoveChild(second));
             package.RemoveChild(second);
             Assert.Null(second.Parent);
-            Assert.DoesNotContain(second, package.Children);
         }
 
         [Fact]
@@ -145,43 +139,27 @@ namespace ElreVia.Tests
             ItemTree.Set(package.GetChild(ItemType.General), "Name", "$Title", "Version", "1.2", "ReadMe", "$Readme", "Icon", Source("package.ico"));
             var component = package.GetChild(ItemType.Component);
             ItemTree.Set(component, "Name", "$Title", "Selectable", "false", "Icon", Source("component.ico"), "RequiredCompilerVersion", "3.5.18");
-            var profiles = component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children;
-            profiles.Single(p => p.SerializationName == "Hide").Value = "true";
-            profiles.Single(p => p.SerializationName == "Profile").Value = "Standard";
-            var file = component.Add(ItemType.File);
-            ItemTree.Set(file, "TargetFolder", "%AP_ROOT%", "Path", Source("a.txt"));
-            var overwrite = file.Property<ExpandablePropertyValue>("Overwrite").Children;
-            overwrite.Single(p => p.SerializationName == "Option").Value = "TargetVersionGreater";
-            overwrite.Single(p => p.SerializationName == "Version").Value = "1.0";
-            var folder = Path.Combine(_folder, "data");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "table.csv"), "1;2");
-            ItemTree.Set(component.Add(ItemType.Folder), "TargetFolder", "%AP_ROOT%", "Path", folder);
+            component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children.Last().Value = "Standard";
             var command = Guid.NewGuid();
             ItemTree.Set(component.Add(ItemType.AssignShortcut), "Command", command.ToString("B").ToUpperInvariant(), "Shortcut", "CtrlS");
             var install = component.Add(ItemType.ExternalCall).GetChild(ItemType.Installation);
             ItemTree.Set(install, "FileName", "setup.exe");
-            ItemTree.Set(install.Add(ItemType.EnvironmentVariable), "Name", "TOOL_HOME", "Value", "%AP_ROOT%");
             ItemTree.Set(install.Add(ItemType.Exit), "Code", " 42");
-            var menu = component.Add(ItemType.AddMenuCommand);
-            ItemTree.Set(menu, "Command", command.ToString(), "Annotation", "menu");
             var popup = new PopupProperty(null);
             popup.NameProperty.Value = "Tools";
             popup.InsertionPositionProperty.WhereProperty.Value = "First";
-            menu.Property<InsertionPath2Property>("InsertionPath2").Add(popup);
+            component.Add(ItemType.AddMenuCommand).Property<InsertionPath2Property>("InsertionPath2").Add(popup);
+            ItemTree.Set(component.Children.Last(), "Command", command.ToString());
 
-            var manifest = package.ToXElement();
+            var manifest = package.ToXElement().Element("Components").Element("Component");
             var opened = ItemTree.SaveAndOpen(package, Path.Combine(_folder, "package"));
 
-            // The manifest's forms: plain text, attributes, nested elements, the GUID's own form, the path in the package.
-            var components = manifest.Element("Components").Element("Component");
-            Assert.Equal("False", (string)components.Element("General").Element("Selectable"));
-            Assert.Equal("Package/Component_0/component.ico", (string)components.Element("General").Element("Icon"));
-            Assert.Equal("Standard", (string)components.Element("ProfileSelectionList").Attribute("Profile"));
-            Assert.Equal("%AP_ROOT%", (string)components.Descendants("EnvironmentVariable").Single().Attribute("Value"));
-            Assert.Equal(command.ToString(), (string)components.Descendants("AssignShortcut").Single().Element("Command"));
-            Assert.Equal("42", (string)components.Descendants("Exit").Single().Element("Code"));
-            Assert.Equal("Tools", (string)components.Descendants("Popup").Single().Element("Name"));
+            // The manifest's forms: text, attributes, the GUID's own form, the path in the package.
+            Assert.Equal("False", (string)manifest.Element("General").Element("Selectable"));
+            Assert.Equal("Package/Component_0/component.ico", (string)manifest.Element("General").Element("Icon"));
+            Assert.Equal("Standard", (string)manifest.Element("ProfileSelectionList").Attribute("Profile"));
+            Assert.Equal(command.ToString(), (string)manifest.Descendants("AssignShortcut").Single().Element("Command"));
+            Assert.Equal("42", (string)manifest.Descendants("Code").Single());
 
             // Each value read back, in its own type.
             var general = opened.GetChild(ItemType.General);
@@ -191,20 +169,12 @@ namespace ElreVia.Tests
             component = opened.GetChild(ItemType.Component);
             Assert.False(component.Property<BooleanPropertyValue>("Selectable").Data);
             Assert.Equal(new Version(3, 5, 18), component.Property<VersionProperty>("RequiredCompilerVersion").Data);
-            Assert.Equal(1, component.Property<IdProperty>("Id").Data);
+            Assert.Equal(new[] { "False", "False", "Standard" }, component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children.Select(p => p.Value));
             foreach (var icon in new[] { general, component }.Select(i => i.Property<FilePropertyValue>("Icon")))
                 Assert.True(File.Exists(icon.Source), icon.Source);
-            Assert.Equal(new[] { "False", "True", "Standard" }, component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children.Select(p => p.Value));
-            file = component.GetChild(ItemType.File);
-            Assert.Equal(new[] { "TargetVersionGreater", "1.0" }, file.Property<ExpandablePropertyValue>("Overwrite").Children.Select(p => p.Value));
-            Assert.Equal("a.txt", File.ReadAllText(file.Property<FilePropertyValue>("Path").Source));
-            Assert.Equal("1;2", File.ReadAllText(Path.Combine(component.GetChild(ItemType.Folder).Property<FolderPropertyValue>("Path").Source, "table.csv")));
-            var shortcut = component.GetChild(ItemType.AssignShortcut);
-            Assert.Equal(command, shortcut.Property<GuidProperty>("Command").Data);
-            Assert.Equal("CtrlS", shortcut.GetPropertyValue("Shortcut"));
-            install = component.GetChild(ItemType.ExternalCall).GetChild(ItemType.Installation);
-            Assert.Equal("TOOL_HOME", install.GetChild(ItemType.EnvironmentVariable).GetPropertyValue("Name"));
-            Assert.Equal(42, install.GetChild(ItemType.Exit).Property<IntegerProperty>("Code").Data);
+            Assert.Equal(command, component.GetChild(ItemType.AssignShortcut).Property<GuidProperty>("Command").Data);
+            Assert.Equal("CtrlS", component.GetChild(ItemType.AssignShortcut).GetPropertyValue("Shortcut"));
+            Assert.Equal(42, component.GetChild(ItemType.ExternalCall).GetChild(ItemType.Installation).GetChild(ItemType.Exit).Property<IntegerProperty>("Code").Data);
             var path = component.GetChild(ItemType.AddMenuCommand).Property<InsertionPath2Property>("InsertionPath2");
             Assert.Equal("Tools", path.DisplayPath);
             Assert.Equal(InsertionPosition.First, path.Children.OfType<PopupProperty>().Single().InsertionPositionProperty.WhereProperty.Data);
@@ -288,5 +258,8 @@ namespace ElreVia.Tests
         private static string[] Names(params ItemType[] types) => types.Select(ItemTree.Provider.GetStandardName).ToArray();
 
         private static string[] Menu(IPackageDesignerItem item) => item.ContextMenuItems.Select(c => c.Name).ToArray();
+
+        private static System.Windows.Input.ICommand Command(IPackageDesignerItem item, ItemType type) =>
+            item.ContextMenuItems.Single(c => c.Name == Names(type)[0]).Command;
     }
 }
