@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using _3S.ElreVia.Core;
 using _3S.ElreVia.Core.ComponentModel;
 using _3S.ElreVia.HostStandIn;
+using CommunityToolkit.Mvvm.Messaging;
 using ELREVIA.PackageDesigner;
 using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
@@ -211,6 +212,30 @@ namespace ElreVia.Tests
                 string.Format(Resources.Error_InvalidStringId_0_WithFixHint, "a/b"),
             };
             Assert.Equal(expected.OrderBy(t => t), package.Check().Select(m => m.Text).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void LanguagesAreAddedAndRemovedOnTheStringTableWithTheCultureCheck()
+        {
+            // The string table as ItemProvider builds it, with the test's dialogs in place of the WPF ones.
+            var dialogs = new TestDialogService();
+            var localization = new PackageLocalization(ItemTree.Provider);
+            var table = new StringTableItem(null, ItemTree.Provider, ItemTree.Provider, localization, dialogs, new WeakReferenceMessenger());
+            table.Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool" });
+            foreach (var code in new[] { " de-DE ", "DE-de", "German", "es-419", "fr" })
+            {
+                dialogs.Inputs.Enqueue(code);
+                table.AddLanguageCommand.Execute(null);
+            }
+            table.Entries.Add(new LocalizableString { Id = "Vendor", Neutral = "Tools Inc." });
+
+            Assert.Equal(new[] { "de-DE", "es-419", "fr" }, localization.Languages);
+            Assert.Equal(new[] { string.Format(Resources.Error_InvalidCulture_0, "German") }, dialogs.Errors);
+            Assert.All(table.Entries, e => Assert.Equal(localization.Languages, e.Localized.Keys.OrderBy(k => k)));
+            dialogs.Inputs.Enqueue("es-419");
+            table.RemoveLanguageCommand.Execute(null);
+            Assert.Equal(new[] { "de-DE", "fr" }, localization.Languages);
+            Assert.All(table.Entries, e => Assert.Equal(localization.Languages, e.Localized.Keys.OrderBy(k => k)));
         }
 
         [Fact]

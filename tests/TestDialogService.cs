@@ -7,7 +7,7 @@ namespace ElreVia.Tests
 {
     /// <summary>
     /// Answers every dialog as if the user cancelled it, unless a test set an answer: the file to open or save, the
-    /// prompt answers in order, the signing configuration. Keeps the errors and prompts shown.
+    /// prompt answers and the inputs in order, the signing configuration. Keeps the errors and prompts shown.
     /// </summary>
     internal sealed class TestDialogService : IDialogService
     {
@@ -43,7 +43,16 @@ namespace ElreVia.Tests
             return false;
         }
 
-        public bool GetInput(string title, string message, string[] choices, bool isEditable, ref string value) => false;
+        /// <summary>What the user enters in the input dialogs, in order; none left cancels.</summary>
+        public Queue<string> Inputs { get; } = new Queue<string>();
+
+        public bool GetInput(string title, string message, string[] choices, bool isEditable, ref string value)
+        {
+            if (Inputs.Count == 0)
+                return false;
+            value = Inputs.Dequeue();
+            return true;
+        }
 
         public void ShowErrorMessage(string text, string messageKey = null) => Errors.Add(text);
 
