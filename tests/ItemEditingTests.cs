@@ -12,6 +12,7 @@ using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
 using ELREVIA.PackageDesigner.Properties;
 using Xunit;
+using static ElreVia.Tests.ItemTree;
 
 namespace ElreVia.Tests
 {
@@ -34,7 +35,7 @@ namespace ElreVia.Tests
         [Fact]
         public void ContextMenusOfferTheAllowedTypesAndAddTheItemSelectedAndExpanded()
         {
-            var package = ItemTree.Open(null);
+            var package = Open(null);
             var component = package.GetChild(ItemType.Component);
             var call = component.Add(ItemType.ExternalCall);
 
@@ -58,7 +59,7 @@ namespace ElreVia.Tests
             var addInstallation = Command(call, ItemType.Installation);
             Assert.False(addInstallation.CanExecute(null));
             addInstallation.Execute(null);
-            Assert.Throws<SerializationException>(() => ItemTree.Provider.CreatePackageDesignerItem(ItemType.Installation, call));
+            Assert.Throws<SerializationException>(() => Provider.CreatePackageDesignerItem(ItemType.Installation, call));
             var otherInstallation = component.Add(ItemType.ExternalCall).GetChild(ItemType.Installation);
             call.AddChild(otherInstallation);
             Assert.NotSame(call, otherInstallation.Parent);
@@ -87,7 +88,7 @@ namespace ElreVia.Tests
         [Fact]
         public void MoveToMovesCopiesWithNewIdsAndInsertsBesideTheTarget()
         {
-            var package = ItemTree.Open(null);
+            var package = Open(null);
             var first = (ComponentItem)package.GetChild(ItemType.Component);
             var second = (ComponentItem)package.Add(ItemType.Component);
             var file = (FileItem)first.Add(ItemType.File);
@@ -116,16 +117,16 @@ namespace ElreVia.Tests
             Assert.Same(first, copy.Parent);
 
             // Items read back from a manifest are given no ids of their own; a copy of them still gets new ones.
-            ItemTree.Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
+            Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
             foreach (var item in package.Children.OfType<ComponentItem>().ToList())
                 package.RemoveChild(item);
             var top = package.Add(ItemType.Component);
             var nested = top.Add(ItemType.Component);
-            ItemTree.Set(top, "Name", "A");
-            ItemTree.Set(nested, "Name", "B");
-            ItemTree.Set(nested.Add(ItemType.Component), "Name", "C");
-            ItemTree.Set(nested.Add(ItemType.Component), "Name", "D");
-            var opened = ItemTree.SaveAndOpen(package, _folder).GetChild(ItemType.Component);
+            Set(top, "Name", "A");
+            Set(nested, "Name", "B");
+            Set(nested.Add(ItemType.Component), "Name", "C");
+            Set(nested.Add(ItemType.Component), "Name", "D");
+            var opened = SaveAndOpen(package, _folder).GetChild(ItemType.Component);
             Assert.True(opened.Children[0].MoveTo(opened, true));
             Assert.Equal(2, opened.Children.Count);
             Assert.Empty(opened.Parent.Check());
@@ -134,26 +135,26 @@ namespace ElreVia.Tests
         [Fact]
         public void EachPropertyKindTakesAValueWritesItToTheManifestAndReadsItBack()
         {
-            var package = ItemTree.Open(null);
+            var package = Open(null);
             ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool" });
             ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(new LocalizableString { Id = "Readme", Neutral = Source("readme.txt") });
-            ItemTree.Set(package.GetChild(ItemType.General), "Name", "$Title", "Version", "1.2", "ReadMe", "$Readme", "Icon", Source("package.ico"));
+            Set(package.GetChild(ItemType.General), "Name", "$Title", "Version", "1.2", "ReadMe", "$Readme", "Icon", Source("package.ico"));
             var component = package.GetChild(ItemType.Component);
-            ItemTree.Set(component, "Name", "$Title", "Selectable", "false", "Icon", Source("component.ico"), "RequiredCompilerVersion", "3.5.18");
+            Set(component, "Name", "$Title", "Selectable", "false", "Icon", Source("component.ico"), "RequiredCompilerVersion", "3.5.18");
             component.Property<ExpandablePropertyValue>("ProfileSelectionList").Children.Last().Value = "Standard";
             var command = Guid.NewGuid();
-            ItemTree.Set(component.Add(ItemType.AssignShortcut), "Command", command.ToString("B").ToUpperInvariant(), "Shortcut", "CtrlS");
+            Set(component.Add(ItemType.AssignShortcut), "Command", command.ToString("B").ToUpperInvariant(), "Shortcut", "CtrlS");
             var install = component.Add(ItemType.ExternalCall).GetChild(ItemType.Installation);
-            ItemTree.Set(install, "FileName", "setup.exe");
-            ItemTree.Set(install.Add(ItemType.Exit), "Code", " 42");
+            Set(install, "FileName", "setup.exe");
+            Set(install.Add(ItemType.Exit), "Code", " 42");
             var popup = new PopupProperty(null);
             popup.NameProperty.Value = "Tools";
             popup.InsertionPositionProperty.WhereProperty.Value = "First";
             component.Add(ItemType.AddMenuCommand).Property<InsertionPath2Property>("InsertionPath2").Add(popup);
-            ItemTree.Set(component.Children.Last(), "Command", command.ToString());
+            Set(component.Children.Last(), "Command", command.ToString());
 
             var manifest = package.ToXElement().Element("Components").Element("Component");
-            var opened = ItemTree.SaveAndOpen(package, Path.Combine(_folder, "package"));
+            var opened = SaveAndOpen(package, Path.Combine(_folder, "package"));
 
             // The manifest's forms: text, attributes, the GUID's own form, the path in the package.
             Assert.Equal("False", (string)manifest.Element("General").Element("Selectable"));
@@ -184,13 +185,13 @@ namespace ElreVia.Tests
         [Fact]
         public void CheckReportsRequiredEmptyMalformedAndUnknownValues()
         {
-            var package = ItemTree.Open(null);
-            ItemTree.Set(package.GetChild(ItemType.General), "Id", "no-guid", "Version", "1.x", "ReadMe", "$Missing");
+            var package = Open(null);
+            Set(package.GetChild(ItemType.General), "Id", "no-guid", "Version", "1.x", "ReadMe", "$Missing");
             var component = package.GetChild(ItemType.Component);
-            ItemTree.Set(component, "Name", "Main");
-            ItemTree.Set(component.Add(ItemType.ProfileChange), "PlugIn", "{1234}", "Version", "1");
+            Set(component, "Name", "Main");
+            Set(component.Add(ItemType.ProfileChange), "PlugIn", "{1234}", "Version", "1");
             var file = component.Add(ItemType.File);
-            ItemTree.Set(file, "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "gone.txt"));
+            Set(file, "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "gone.txt"));
             file.Property<ExpandablePropertyValue>("Overwrite").Children.First().Value = "TargetVersionGreater";
             var strings = ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries;
             strings.Add(new LocalizableString { Id = "Readme", Neutral = "x" });
@@ -219,8 +220,8 @@ namespace ElreVia.Tests
         {
             // The string table as ItemProvider builds it, with the test's dialogs in place of the WPF ones.
             var dialogs = new TestDialogService();
-            var localization = new PackageLocalization(ItemTree.Provider);
-            var table = new StringTableItem(null, ItemTree.Provider, ItemTree.Provider, localization, dialogs, new WeakReferenceMessenger());
+            var localization = new PackageLocalization(Provider);
+            var table = new StringTableItem(null, Provider, Provider, localization, dialogs, new WeakReferenceMessenger());
             table.Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool" });
             foreach (var code in new[] { " de-DE ", "DE-de", "German", "es-419", "fr" })
             {
@@ -241,16 +242,16 @@ namespace ElreVia.Tests
         [Fact]
         public void LocalizedStringsAndFilesAreWrittenToTheStringsElementPackedAndReadBack()
         {
-            var package = ItemTree.Open(null);
-            ItemTree.Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
-            ItemTree.Set(package.GetChild(ItemType.Component), "Name", "Main");
+            var package = Open(null);
+            Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
+            Set(package.GetChild(ItemType.Component), "Name", "Main");
             var strings = (StringTableItem)package.GetChild(ItemType.StringTable);
             strings.Languages.Add("de");
             strings.Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool", Localized = { ["de"] = "Werkzeug", ["fr"] = "Outil" } });
             ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(
                 new LocalizableString { Id = "Readme", Neutral = Source("readme.txt"), Localized = { ["de"] = Source("liesmich.txt") } });
 
-            var opened = ItemTree.SaveAndOpen(package, Path.Combine(_folder, "package"));
+            var opened = SaveAndOpen(package, Path.Combine(_folder, "package"));
 
             // Only the package's languages are written; a file is stored under its id and culture in the package.
             var manifest = XDocument.Load(Path.Combine(_folder, "package", "package.manifest")).Root.Element("Strings");
@@ -260,7 +261,7 @@ namespace ElreVia.Tests
                 "<Localized Culture=\"de\">LocalizedFiles/Readme/de/liesmich.txt</Localized></String>",
                 string.Concat(manifest.Elements().Select(e => e.ToString(SaveOptions.DisableFormatting))));
             // Read back, an entry whose neutral value is a packed file is a file again; saved again, it is packed again.
-            var again = ItemTree.SaveAndOpen(opened, Path.Combine(_folder, "again"));
+            var again = SaveAndOpen(opened, Path.Combine(_folder, "again"));
             foreach (var reopened in new[] { opened, again })
             {
                 var file = ((FileTableItem)reopened.GetChild(ItemType.FileTable)).Entries.Single();
@@ -280,7 +281,7 @@ namespace ElreVia.Tests
             return path;
         }
 
-        private static string[] Names(params ItemType[] types) => types.Select(ItemTree.Provider.GetStandardName).ToArray();
+        private static string[] Names(params ItemType[] types) => types.Select(Provider.GetStandardName).ToArray();
 
         private static string[] Menu(IPackageDesignerItem item) => item.ContextMenuItems.Select(c => c.Name).ToArray();
 

@@ -10,6 +10,7 @@ using ELREVIA.PackageDesigner;
 using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
 using Xunit;
+using static ElreVia.Tests.ItemTree;
 
 namespace ElreVia.Tests
 {
@@ -33,47 +34,47 @@ namespace ElreVia.Tests
         [Fact]
         public void EveryPlainItemTypeIsSavedAndOpenedAgainEqual()
         {
-            var package = ItemTree.Open(null);
+            var package = Open(null);
             var strings = (StringTableItem)package.GetChild(ItemType.StringTable);
             strings.Languages.Add("de");
             strings.Entries.Add(new LocalizableString { Id = "Title", Neutral = "Tool", Localized = { ["de"] = "Werkzeug" } });
-            ItemTree.Set(package.GetChild(ItemType.General), "Name", "$Title", "Version", "1.0.0.0", "64BitCompatible", "True");
+            Set(package.GetChild(ItemType.General), "Name", "$Title", "Version", "1.0.0.0", "64BitCompatible", "True");
             var main = package.GetChild(ItemType.Component);
-            ItemTree.Set(main, "Name", "Main");
-            ItemTree.Set(main.Add(ItemType.Component), "Name", "Sub");
+            Set(main, "Name", "Main");
+            Set(main.Add(ItemType.Component), "Name", "Sub");
 
             var call = main.Add(ItemType.ExternalCall);
             var install = call.GetChild(ItemType.Installation);
-            ItemTree.Set(install, "FileName", "setup.exe", "Arguments", "/quiet");
-            ItemTree.Set(install.Add(ItemType.EnvironmentVariable), "Name", "TOOL_HOME", "Value", "%AP_ROOT%");
-            ItemTree.Set(install.Add(ItemType.Exit), "Code", "3", "Message", "Busy", "AbortOnError", "True");
-            ItemTree.Set(call.Add(ItemType.Uninstallation), "FileName", "remove.exe");
-            ItemTree.Set(main.Add(ItemType.Link), "TargetExecutable", "tool.exe", "CreateDesktopLink", "True");
-            ItemTree.Set(main.Add(ItemType.ProfileChange), "PlugIn", Guid.NewGuid().ToString(), "Version", "1.2.3.4");
-            ItemTree.Set(main.Add(ItemType.File), "TargetFolder", "%AP_ROOT%", "Path", Source("a.txt"));
-            ItemTree.Set(main.Add(ItemType.Folder), "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "src", "data"));
-            ItemTree.Set(main.Add(ItemType.Library), "Path", Source("util.compiled-library"));
-            ItemTree.Set(main.Add(ItemType.Profile), "Path", Source("tool.profile.xml"), "CreateStartMenuLink", "True");
-            ItemTree.Set(main.Add(ItemType.LibraryProfile), "Path", Source("tool.libraryprofile"));
-            ItemTree.Set(main.Add(ItemType.OnlineHelpFile), "Culture", "de", "Path", Source("help.chm"));
-            ItemTree.Set(main.Add(ItemType.OnlineHelpMerge), "Path", Source("help.merge"));
-            ItemTree.Set(main.Add(ItemType.OnlineHelpStructure), "Path", Source("help.xml"));
-            ItemTree.Set(main.Add(ItemType.VisualizationStyle), "Path", Source("style.xml"));
-            ItemTree.Set(main.Add(ItemType.AddToolbarCommand), "Command", Guid.NewGuid().ToString(), "InsertionPath", "$Title");
-            ItemTree.Set(main.Add(ItemType.AssignShortcut), "Command", Guid.NewGuid().ToString(), "Shortcut", "CtrlT");
-            ItemTree.Set(package.GetChild(ItemType.TargetDirectoryDefinitions).Add(ItemType.TargetDirectoryDefinition),
+            Set(install, "FileName", "setup.exe", "Arguments", "/quiet");
+            Set(install.Add(ItemType.EnvironmentVariable), "Name", "TOOL_HOME", "Value", "%AP_ROOT%");
+            Set(install.Add(ItemType.Exit), "Code", "3", "Message", "Busy", "AbortOnError", "True");
+            Set(call.Add(ItemType.Uninstallation), "FileName", "remove.exe");
+            Set(main.Add(ItemType.Link), "TargetExecutable", "tool.exe", "CreateDesktopLink", "True");
+            Set(main.Add(ItemType.ProfileChange), "PlugIn", Guid.NewGuid().ToString(), "Version", "1.2.3.4");
+            Set(main.Add(ItemType.File), "TargetFolder", "%AP_ROOT%", "Path", Source("a.txt"));
+            Set(main.Add(ItemType.Folder), "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "src", "data"));
+            Set(main.Add(ItemType.Library), "Path", Source("util.compiled-library"));
+            Set(main.Add(ItemType.Profile), "Path", Source("tool.profile.xml"), "CreateStartMenuLink", "True");
+            Set(main.Add(ItemType.LibraryProfile), "Path", Source("tool.libraryprofile"));
+            Set(main.Add(ItemType.OnlineHelpFile), "Culture", "de", "Path", Source("help.chm"));
+            Set(main.Add(ItemType.OnlineHelpMerge), "Path", Source("help.merge"));
+            Set(main.Add(ItemType.OnlineHelpStructure), "Path", Source("help.xml"));
+            Set(main.Add(ItemType.VisualizationStyle), "Path", Source("style.xml"));
+            Set(main.Add(ItemType.AddToolbarCommand), "Command", Guid.NewGuid().ToString(), "InsertionPath", "$Title");
+            Set(main.Add(ItemType.AssignShortcut), "Command", Guid.NewGuid().ToString(), "Shortcut", "CtrlT");
+            Set(package.GetChild(ItemType.TargetDirectoryDefinitions).Add(ItemType.TargetDirectoryDefinition),
                 "Id", "1", "Name", "$Title", "DefaultValue", "%AP_ROOT%\\Tool");
             var notes = package.GetChild(ItemType.ReleaseNotes);
-            ItemTree.Set(notes.Add(ItemType.ReleaseNotesLocalization), "Path", Source("notes.html"));
-            ItemTree.Set(notes.Add(ItemType.ReleaseNotesLocalization), "Culture", "de", "Path", Source("notes-de.html"));
-            ItemTree.Set(package.GetChild(ItemType.ThirdPartyLicenses), "Path", Source("Tool 1.0.0.0.zip"));
+            Set(notes.Add(ItemType.ReleaseNotesLocalization), "Path", Source("notes.html"));
+            Set(notes.Add(ItemType.ReleaseNotesLocalization), "Culture", "de", "Path", Source("notes-de.html"));
+            Set(package.GetChild(ItemType.ThirdPartyLicenses), "Path", Source("Tool 1.0.0.0.zip"));
 
             // Saving refuses a package with check messages, so the filled-in package must check clean.
             Assert.Empty(package.Check());
-            var reopened = ItemTree.SaveAndOpen(package, Path.Combine(_folder, "package"));
+            var reopened = SaveAndOpen(package, Path.Combine(_folder, "package"));
 
             Assert.Equal(package.ToXElement().ToString(), reopened.ToXElement().ToString());
-            Assert.Equal(ItemTree.Types(package), ItemTree.Types(reopened));
+            Assert.Equal(Types(package), Types(reopened));
             // Each path item's content was packed where the manifest points, so the opened package checks clean too.
             Assert.Empty(reopened.Check());
             // Neither the 64-bit flag nor the release notes are in the manifest: they come back from the packed files.
