@@ -43,13 +43,13 @@ namespace _3S.ElreVia.Core.Components
 		}
 
 		/// <summary>
-		/// The assemblies the plug-in references, except those of the framework: found next to the plug-in, or not
-		/// found (these are also given in unresolved).
+		/// The plug-in itself and the assemblies it references, except those of the framework: found next to the
+		/// plug-in, or not found (these are also given in unresolved).
 		/// </summary>
 		public ICollection<ReferencedAssembly> ResolvePluginDependencies(string path, out ICollection<ReferencedAssembly> unresolved)
 		{
 			GetPlugInInformation(path);
-			var result = new List<ReferencedAssembly>();
+			var result = new List<ReferencedAssembly> { new ReferencedAssembly(ReferencedAssembly.AssemblyResolutionType.AlreadyInSameDir, Path.GetFullPath(path), "The plug-in itself.") };
 			unresolved = new List<ReferencedAssembly>();
 			var folder = Path.GetDirectoryName(Path.GetFullPath(path));
 			foreach (var reference in Assembly.ReflectionOnlyLoadFrom(path).GetReferencedAssemblies())
@@ -73,7 +73,9 @@ namespace _3S.ElreVia.Core.Components
 		{
 			try
 			{
-				return Assembly.ReflectionOnlyLoad(reference.FullName).GlobalAssemblyCache;
+				// Mono keeps mscorlib in its runtime folder, outside the GAC.
+				var assembly = Assembly.ReflectionOnlyLoad(reference.FullName);
+				return assembly.GlobalAssemblyCache || Path.GetDirectoryName(assembly.Location) == Path.GetDirectoryName(typeof(object).Assembly.Location);
 			}
 			catch (Exception ex) when (ex is IOException || ex is BadImageFormatException)
 			{

@@ -1,5 +1,5 @@
 // Host stand-in: the host IDE's device repository, device description converters and device objects, as far as the
-// plug-ins use them. Declarations only: the example or a test registers what it needs.
+// plug-ins use them. The stand-in's classes are in DeviceRepository.cs.
 using System;
 using System.Collections;
 using System.IO;

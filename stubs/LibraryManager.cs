@@ -1,5 +1,5 @@
 // Host stand-in: the host IDE's managed-library manager and its library placeholder resolution, as far as the
-// Package Designer uses them. Declarations only: the example or a test registers what it needs.
+// Package Designer uses them. The stand-in's classes are in DeviceRepository.cs.
 using System.Collections.Generic;
 using _3S.ElreVia.Core.TargetSettings;
 

@@ -1,4 +1,5 @@
-// Host stand-in: the host IDE's target settings of a device, as far as the plug-ins use them.
+// Host stand-in: the host IDE's target settings of a device, as far as the plug-ins use them. The stand-in's classes
+// are in DeviceRepository.cs.
 using System.Collections.Generic;
 using _3S.ElreVia.Core.Device;
 

@@ -17,6 +17,12 @@ namespace ElreVia.Tests
 
         public string OpenFile { get; set; }
 
+        /// <summary>The filter index the user picks with OpenFile; null keeps the dialog's default.</summary>
+        public int? FilterIndex { get; set; }
+
+        /// <summary>The filters the file dialogs offered, in order.</summary>
+        public List<string> Filters { get; } = new List<string>();
+
         public string SaveAsFile { get; set; }
 
         public Queue<PromptResult> Answers { get; } = new Queue<PromptResult>();
@@ -26,8 +32,9 @@ namespace ElreVia.Tests
 
         public bool SelectFile(out FileInfo file, out int filterIndex, string filter = null, int defaultFilterIndex = 1)
         {
+            Filters.Add(filter);
             file = OpenFile == null ? null : new FileInfo(OpenFile);
-            filterIndex = defaultFilterIndex;
+            filterIndex = FilterIndex ?? defaultFilterIndex;
             return file != null;
         }
 

@@ -118,12 +118,12 @@ namespace ELREVIA.PackageDesigner.Items
 			string source = sourcePath.Source;
 			// The main plug-in is validated only when its file exists. The x64 check and the
 			// equality check below always run.
-			if (AuthFile.Exists(source) && !PlugInUtils.CheckIfFileIsValidPlugIn(source, sourcePath.Name, false, out IMessage message))
+			if (AuthFile.Exists(source) && (!PlugInUtils.CheckIfFileIsValidPlugIn(source, sourcePath.Name, false, out IMessage message) || message != null))
 				messages.Add(message);
 
 			this.GetProperty(XmlTag_Path64, out FilePropertyValue sourcePath64);
 			string source64 = sourcePath64.Source;
-			if (!PlugInUtils.CheckIfFileIsValidPlugIn(source64, sourcePath64.Name, true, out message))
+			if (!PlugInUtils.CheckIfFileIsValidPlugIn(source64, sourcePath64.Name, true, out message) || message != null)
 				messages.Add(message);
 
 			if (!PlugInUtils.VerifyEqualPlugIns(source, source64, out message))
