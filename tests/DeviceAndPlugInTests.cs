@@ -13,6 +13,7 @@ using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
 using Microsoft.CSharp;
 using Xunit;
+using static ElreVia.Tests.ItemTree;
 using Resources = ELREVIA.PackageDesigner.Properties.Resources;
 
 namespace ElreVia.Tests
@@ -42,7 +43,7 @@ namespace ElreVia.Tests
         [Fact]
         public async Task ADeviceDescriptionBringsItsLibrariesAndLocalFiles()
         {
-            var component = await NewComponent(_viewModel);
+            var component = await NewComponent();
             var messenger = _viewModel.GetMessenger();
             var provider = new ItemProvider(messenger);
 
@@ -141,8 +142,8 @@ namespace ElreVia.Tests
         [Fact]
         public async Task APlugInIsCheckedAndPackedWithWhatItReferences()
         {
-            var component = await NewComponent(_viewModel);
-            var plugIn = AddViaMenu(component, ItemType.PlugIn);
+            var component = await NewComponent();
+            var plugIn = component.Add(ItemType.PlugIn);
             var path = plugIn.Property<FilePropertyValue>("Path");
             var path64 = plugIn.Property<FilePropertyValue>("Pathx64");
             var helper = Compile("plugin", "Helper", "public class Base {}");
@@ -189,18 +190,10 @@ namespace ElreVia.Tests
         private const string Tool = "[assembly: _3S.ElreVia.Core.Components.PlugInGuid(\"0d6f3a52-1c9e-4b8a-a3f7-5e2d8c4b9a10\")]\n"
             + "[assembly: System.Reflection.AssemblyVersion(\"1.2.3.4\")]\npublic class Tool : Base {}";
 
-        internal static async Task<IPackageDesignerItem> NewComponent(PackageDesignerViewModel viewModel)
+        private async Task<IPackageDesignerItem> NewComponent()
         {
-            await viewModel.NewCommand.ExecuteAsync(null);
-            return viewModel.Package.GetChild(ItemType.Component);
-        }
-
-        /// <summary>Adds a child through the parent's context menu, as the user does.</summary>
-        internal static IPackageDesignerItem AddViaMenu(IPackageDesignerItem parent, ItemType type)
-        {
-            var name = new ItemProvider(new WeakReferenceMessenger()).GetStandardName(type);
-            parent.ContextMenuItems.Single(c => c.Name == name).Command.Execute(null);
-            return parent.Children.Last(c => c.ItemType == type);
+            await _viewModel.NewCommand.ExecuteAsync(null);
+            return _viewModel.Package.GetChild(ItemType.Component);
         }
 
         private static string[] Texts(IPackageDesignerItem item) => item.Check().Select(m => m.Text).ToArray();
