@@ -56,13 +56,7 @@ namespace ELREVIA.PackageDesigner
         {
             var readElement = _readLast ?? throw new BadImageFormatException("An array argument has no element type.");
             _value.Offset = _lastStart;
-            var count = _value.ReadUInt32();
-            if (count == uint.MaxValue)
-                return null;
-            var elements = new List<string>();
-            for (var i = 0; i < count; i++)
-                elements.Add(readElement());
-            return string.Join(",", elements);
+            return ReadArray(readElement);
         }
 
         public string GetTypeFromSpecification(MetadataReader reader, object genericContext, TypeSpecificationHandle handle, byte rawTypeKind) => throw NotAnAttributeArgument();
@@ -142,17 +136,25 @@ namespace ELREVIA.PackageDesigner
                     return Text(_value.ReadInt32());
                 case SerializationTypeCode.SZArray:
                     var elementTypeCode = _value.ReadSerializationTypeCode();
-                    var count = _value.ReadUInt32();
-                    if (count == uint.MaxValue)
-                        return null;
-                    var elements = new List<string>();
-                    for (var i = 0; i < count; i++)
-                        elements.Add(ReadPrimitive((PrimitiveTypeCode)elementTypeCode));
-                    return string.Join(",", elements);
+                    return ReadArray(() => ReadPrimitive((PrimitiveTypeCode)elementTypeCode));
                 default:
                     // The remaining serialization type codes share their values with the primitive type codes.
                     return ReadPrimitive((PrimitiveTypeCode)typeCode);
             }
+        }
+
+        /// <summary>
+        /// An array value: its element count (all bits set for a null array), then the elements.
+        /// </summary>
+        private string ReadArray(Func<string> readElement)
+        {
+            var count = _value.ReadUInt32();
+            if (count == uint.MaxValue)
+                return null;
+            var elements = new List<string>();
+            for (var i = 0; i < count; i++)
+                elements.Add(readElement());
+            return string.Join(",", elements);
         }
 
         private static PrimitiveTypeCode GetEnumUnderlyingType(MetadataReader reader, TypeDefinition definition)
