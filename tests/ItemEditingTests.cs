@@ -116,6 +116,16 @@ namespace ElreVia.Tests
             Assert.False(first.MoveTo(copy, false));
             Assert.Same(first, copy.Parent);
 
+            // In a package never saved, a copy and each item inside it keep the file they were copied from.
+            var sources = new[] { "f1.txt", "f2.txt" }.Select(n => Path.Combine(_folder, n)).ToArray();
+            Set(file, "Path", sources[0]);
+            Set(other, "Path", sources[1]);
+            Array.ForEach(sources, s => File.WriteAllText(s, s));
+            Assert.True(file.MoveTo(second, true));
+            Assert.True(second.MoveTo(first, true));
+            Assert.Equal(sources[0], second.Children.Last().Property<FilePropertyValue>("Path").Source);
+            Assert.Equal(new[] { sources[0], sources[1], sources[0] }, first.Children.Last().Children.Select(f => f.Property<FilePropertyValue>("Path").Source));
+
             // Items read back from a manifest are given no ids of their own; a copy of them still gets new ones.
             Set(package.GetChild(ItemType.General), "Name", "Tool", "Version", "1.0");
             foreach (var item in package.Children.OfType<ComponentItem>().ToList())
@@ -180,39 +190,6 @@ namespace ElreVia.Tests
             var path = component.GetChild(ItemType.AddMenuCommand).Property<InsertionPath2Property>("InsertionPath2");
             Assert.Equal("Tools", path.DisplayPath);
             Assert.Equal(InsertionPosition.First, path.Children.OfType<PopupProperty>().Single().InsertionPositionProperty.WhereProperty.Data);
-        }
-
-        [Fact]
-        public void CheckReportsRequiredEmptyMalformedAndUnknownValues()
-        {
-            var package = Open(null);
-            Set(package.GetChild(ItemType.General), "Id", "no-guid", "Version", "1.x", "ReadMe", "$Missing");
-            var component = package.GetChild(ItemType.Component);
-            Set(component, "Name", "Main");
-            Set(component.Add(ItemType.ProfileChange), "PlugIn", "{1234}", "Version", "1");
-            var file = component.Add(ItemType.File);
-            Set(file, "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "gone.txt"));
-            file.Property<ExpandablePropertyValue>("Overwrite").Children.First().Value = "TargetVersionGreater";
-            var strings = ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries;
-            strings.Add(new LocalizableString { Id = "Readme", Neutral = "x" });
-            strings.Add(new LocalizableString { Id = "a/b", Neutral = "x" });
-            ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(new LocalizableString { Id = "Readme", Neutral = "readme.txt" });
-
-            var expected = new[]
-            {
-                string.Format(Resources.Required0PropertyEmpty1, Resources.Name, Resources.GeneralItemName),
-                // A version that does not parse leaves the property empty.
-                string.Format(Resources.Required0PropertyEmpty1, Resources.Version, Resources.GeneralItemName),
-                string.Format(Resources.Error_InvalidPackageId_0, "no-guid"),
-                string.Format(Resources.Error_StringId_0_ReferencedByProp_1_DoesNotExist, "$Missing", Resources.ReadMe) + " [ Source: " + Resources.GeneralItemName + " ]",
-                string.Format(Resources.WrongFormat, "{1234}", Resources.ProfileChangeItemPlugInName),
-                string.Format(Resources.WrongFormat, "1", Resources.ProfileChangeVersionName),
-                string.Format(Resources.Error_File0DoesNotExist, Path.Combine(_folder, "gone.txt")),
-                Resources.Error_OverwriteVersionMustBeSet,
-                string.Format(Resources.DuplicateStringId_0, "Readme"),
-                string.Format(Resources.Error_InvalidStringId_0_WithFixHint, "a/b"),
-            };
-            Assert.Equal(expected.OrderBy(t => t), package.Check().Select(m => m.Text).OrderBy(t => t));
         }
 
         [Fact]

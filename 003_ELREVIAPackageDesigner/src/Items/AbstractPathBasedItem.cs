@@ -181,20 +181,20 @@ namespace ELREVIA.PackageDesigner.Items
 
         /// <summary>
         /// Clone the source property value to the target item. 
-        /// This changes the target value only if the target source property is empty.
+        /// This changes the target value only if the target source is no existing file or folder.
         /// </summary>
         /// <param name="clone"></param>
         /// <param name="serializationName">Use specified property, deafult is Path.</param>
-        protected void CloneFileProperty(IPackageDesignerItem clone, string serializationName = null)
+        protected internal void CloneFileProperty(IPackageDesignerItem clone, string serializationName = null)
         {
             // source only! Paths will automatically reference package folder.
 
             serializationName = serializationName ?? "Path";
-            // The target source is kept when already set, so cloning never overwrites a source
-            // chosen for the clone.
+            // The target source is kept when it exists, as in an opened package, where it lies
+            // under the extraction folder.
             if (this.GetProperty(serializationName, out PathBasedPropertyValue sourceProp)
                 && clone.GetProperty(serializationName, out PathBasedPropertyValue targetProp)
-                && String.IsNullOrEmpty(targetProp.Source))
+                && !_3S.ElreVia.Utilities.AuthFile.Exists(targetProp.Source) && !Directory.Exists(targetProp.Source))
             {
                 targetProp.Source = sourceProp.Source;
             }

@@ -226,7 +226,22 @@ namespace ELREVIA.PackageDesigner.Items
 			foreach (var item in clone.Children.OfType<IItemWithIdProperty>().Traverse(c => c.Children.OfType<IItemWithIdProperty>()))
 				item.Id = ((PackageDesignerItem)clone)._context.NewId();
 
+			CloneNestedFileProperties(this, clone);
 			return clone;
+		}
+
+		/// <summary>
+		/// Each nested path-based item of the clone takes the source of the item it was copied from. Children are
+		/// paired by type and position, as serializing keeps their order within a type.
+		/// </summary>
+		private static void CloneNestedFileProperties(IPackageDesignerItem source, IPackageDesignerItem clone)
+		{
+			foreach (var group in source.Children.GroupBy(c => c.ItemType))
+				foreach (var (original, copy) in group.Zip(clone.Children.Where(c => c.ItemType == group.Key), (o, c) => (o, c)))
+				{
+					(original as AbstractPathBasedItem)?.CloneFileProperty(copy);
+					CloneNestedFileProperties(original, copy);
+				}
 		}
 
 		public virtual string GetTreePath()
