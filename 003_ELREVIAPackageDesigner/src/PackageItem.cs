@@ -225,9 +225,11 @@ namespace ELREVIA.PackageDesigner
             var items = Children.OfType<IItemWithIdProperty>()
                 .Traverse(c => c.Children.OfType<IItemWithIdProperty>());
 
-            // The next ID is one past the largest ID in the whole tree, and a missing ID counts as
-            // 0. An empty tree gives 1, and IDs 3 and 7 give 8.
-            var maxId = items.Any() ? items.Max(item => item.Id ?? 0) : 0;
+            // The next ID is one past the largest ID in the whole tree and of the third-party
+            // license's component, and a missing ID counts as 0. An empty tree gives 1, and IDs 3
+            // and 7 give 8.
+            var licenseId = Children.OfType<ThirdPartyLicenseItem>().FirstOrDefault()?._id ?? 0;
+            var maxId = Math.Max(items.Any() ? items.Max(item => item.Id ?? 0) : 0, licenseId);
             _context.SetNextId(maxId);
         }
 
