@@ -3,7 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 
 namespace _3S.ElreVia.Core.Components
 {
@@ -29,16 +32,39 @@ namespace _3S.ElreVia.Core.Components
 	{
 		public static ComponentManager Singleton { get; } = new ComponentManager();
 
-		/// <summary>The plug-in's assembly name; throws FileIsNotAPlugInException for a file that is no .NET assembly.</summary>
+		/// <summary>
+		/// The plug-in's assembly name; throws FileIsNotAPlugInException for a file that is no .NET assembly or an
+		/// assembly that carries no PlugInGuidAttribute.
+		/// </summary>
 		public AssemblyName GetPlugInInformation(string path)
 		{
+			AssemblyName name;
 			try
 			{
-				return AssemblyName.GetAssemblyName(path);
+				name = AssemblyName.GetAssemblyName(path);
 			}
 			catch (BadImageFormatException ex)
 			{
 				throw new FileIsNotAPlugInException($"'{path}' is not a plug-in: {ex.Message}", ex);
+			}
+			if (!HasPlugInGuid(path))
+				throw new FileIsNotAPlugInException($"'{path}' is not a plug-in: it carries no {nameof(PlugInGuidAttribute)}.", null);
+			return name;
+		}
+
+		/// <summary>Whether the assembly carries the PlugInGuidAttribute, read from its metadata without loading it.</summary>
+		private static bool HasPlugInGuid(string path)
+		{
+			using (var pe = new PEReader(File.OpenRead(path)))
+			{
+				var reader = pe.GetMetadataReader();
+				return reader.GetAssemblyDefinition().GetCustomAttributes()
+					.Select(handle => reader.GetCustomAttribute(handle).Constructor)
+					.Where(constructor => constructor.Kind == HandleKind.MemberReference)
+					.Select(constructor => reader.GetMemberReference((MemberReferenceHandle)constructor).Parent)
+					.Where(type => type.Kind == HandleKind.TypeReference)
+					.Select(type => reader.GetTypeReference((TypeReferenceHandle)type))
+					.Any(type => reader.GetString(type.Namespace) + "." + reader.GetString(type.Name) == typeof(PlugInGuidAttribute).FullName);
 			}
 		}
 

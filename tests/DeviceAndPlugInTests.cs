@@ -161,11 +161,19 @@ namespace ElreVia.Tests
             path.Source = missing;
             Assert.Equal(new[] { string.Format(Resources.Error_File0DoesNotExist, missing) }, Texts(plugIn));
 
-            // A plug-in asks for a profile change; declined, none is added.
+            // An assembly without a plug-in GUID is no plug-in either.
+            path.Source = helper;
+            Assert.Equal(new[] { string.Format(Resources.File0NotAValidPlugIn, helper) }, Texts(plugIn));
+
+            // A plug-in asks for a profile change; declined, none is added; accepted (the default), one for its GUID and version.
             _host.Answers.Enqueue(PromptResult.No);
             path.Source = tool;
             Assert.Equal("Prompt: " + Resources.PromptForProfileChange + " -> No", _host.Lines.Last());
             Assert.Empty(component.Children.OfType<ProfileChangeItem>());
+            path.Source = missing;
+            path.Source = tool;
+            var profileChange = Assert.Single(component.Children.OfType<ProfileChangeItem>());
+            Assert.Equal(new[] { "0d6f3a52-1c9e-4b8a-a3f7-5e2d8c4b9a10", "1.2.3.4" }, new[] { "PlugIn", "Version" }.Select(profileChange.GetPropertyValue));
             Assert.Empty(Texts(plugIn));
 
             path64.Source = tool86;
