@@ -19,6 +19,7 @@ using ELREVIA.PackageDesigner;
 using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
 using Xunit;
+using static ElreVia.Tests.ItemTree;
 using Resources = ELREVIA.PackageDesigner.Properties.Resources;
 
 namespace ElreVia.Tests
@@ -79,6 +80,30 @@ namespace ElreVia.Tests
         }
 
         [Fact]
+        public async Task NewGivesAPackageWithTheDefaultSectionsInOrder()
+        {
+            await _viewModel.NewCommand.ExecuteAsync(null);
+
+            Assert.Empty(_dialogs.Errors);
+            Assert.Equal(
+                new[]
+                {
+                    ItemType.General, ItemType.Component, ItemType.StringTable, ItemType.FileTable,
+                    ItemType.PackageReferences, ItemType.ReleaseNotes, ItemType.ThirdPartyLicenses,
+                    ItemType.TargetDirectoryDefinitions
+                },
+                _viewModel.Package.Children.Select(c => c.ItemType).ToArray());
+            Assert.True(_viewModel.SaveCommand.CanExecute(null));
+
+            // Each new package gets a fresh GUID as its Id (the user declines saving the first).
+            var id = _viewModel.Package.GetChild(ItemType.General).GetPropertyValue("Id");
+            Assert.True(Guid.TryParse(id, out _));
+            _dialogs.Answers.Enqueue(PromptResult.No);
+            await _viewModel.NewCommand.ExecuteAsync(null);
+            Assert.NotEqual(id, _viewModel.Package.GetChild(ItemType.General).GetPropertyValue("Id"));
+        }
+
+        [Fact]
         public async Task SaveAsWritesManifestAndContentAndSaveWithErrorsWritesNothing()
         {
             var package = await NewPackage();
@@ -110,7 +135,10 @@ namespace ElreVia.Tests
         [Fact]
         public async Task OpenReadsTheSavedPackageIntoAnEqualTreeAndAFailedOpenCloses()
         {
-            var saved = Serialize(await NewPackage());
+            var package = await NewPackage();
+            File.WriteAllText(Path.Combine(_folder, "Demo 1.2.3.4.zip"), "license");
+            package.GetChild(ItemType.ThirdPartyLicenses).Property<FilePropertyValue>("Path").Source = Path.Combine(_folder, "Demo 1.2.3.4.zip");
+            var saved = Serialize(package);
             _dialogs.SaveAsFile = _dialogs.OpenFile = Path.Combine(_folder, "demo.package");
             await _viewModel.SaveAsCommand.ExecuteAsync(null);
             _dialogs.Answers.Enqueue(PromptResult.No);
@@ -119,7 +147,7 @@ namespace ElreVia.Tests
 
             Assert.Empty(_dialogs.Errors);
             Assert.Equal(Resources.OpeningPackage, _engine.LengthyOperations.Last().Tasks.Single());
-            var package = _viewModel.Package;
+            package = _viewModel.Package;
             Assert.True(XNode.DeepEquals(saved, Serialize(package)));
             var workingFolder = package.ExtractionPath;
             Assert.StartsWith(Path.GetTempPath(), workingFolder);
@@ -129,8 +157,8 @@ namespace ElreVia.Tests
             Assert.Equal("A", File.ReadAllText(source));
             source = component.GetChild(ItemType.Folder).Property<FolderPropertyValue>("Path").Source;
             Assert.Equal("B", File.ReadAllText(Path.Combine(source, "b.txt")));
-            // The component (1) and the file (2) were read, so the next component gets 3.
-            Assert.Equal(3, ((IItemWithIdProperty)Add(package, ItemType.Component)).Id);
+            // The component (1), the file (2) and the license's component (3) were read, so the next component gets 4.
+            Assert.Equal(4, ((IItemWithIdProperty)Add(package, ItemType.Component)).Id);
 
             // A file that is no package: the error is shown, and the designer closes what it has (the user says No to saving).
             _dialogs.OpenFile = Path.Combine(_folder, "a.txt");
@@ -143,35 +171,54 @@ namespace ElreVia.Tests
         }
 
         [Fact]
-        public async Task CheckStoresTheMessagesOfTheWholeTreeOrThatThereAreNone()
+        public async Task CheckRunsAsALengthyOperationAndStoresOneMessageForEachFaultOrThatThereAreNone()
         {
             var package = await NewPackage();
             await _viewModel.CheckCommand.ExecuteAsync(null);
+            var operation = Assert.Single(_engine.LengthyOperations);
+            Assert.Equal(new[] { Resources.CheckingPackage }, operation.Tasks);
+            Assert.True(operation.Finished);
+            Assert.False(operation.Abortable);
             var message = Assert.Single(_messages.GetMessages(PackageDesignerMessageCategory.Singleton));
             Assert.Equal(Resources.CheckWithoutErrors, message.Text);
             Assert.Equal(Severity.Information, message.Severity);
 
             var general = package.GetChild(ItemType.General);
-            general.Property<IPropertyValue>("Name").Value = null;
-            general.Property<IPropertyValue>("Id").Value = "no-guid";
+            Set(general, "Id", "no-guid", "Version", "1.x", "ReadMe", "$Missing");
             var component = package.GetChild(ItemType.Component);
             var file = (IItemWithIdProperty)component.GetChild(ItemType.File);
-            var copy = (IItemWithIdProperty)AddFile(component, Path.Combine(_folder, "docs", "b.txt"));
-            copy.Id = file.Id;
+            var copy = AddFile(component, Path.Combine(_folder, "docs", "b.txt"));
+            ((IItemWithIdProperty)copy).Id = file.Id;
+            copy.Property<ExpandablePropertyValue>("Overwrite").Children.First().Value = "TargetVersionGreater";
+            Set(Add(component, ItemType.ProfileChange), "PlugIn", "{1234}", "Version", "1.0");
             var second = (IItemWithIdProperty)Add(package, ItemType.Component);
-            second.Property<IPropertyValue>("Name").Value = "Second";
+            Set(second, "Name", "Second");
             second.Id = ((IItemWithIdProperty)component).Id;
+            var strings = ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries;
+            strings.Add(new LocalizableString { Id = "Readme", Neutral = "x" });
+            strings.Add(new LocalizableString { Id = "a/b", Neutral = "x" });
+            ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(new LocalizableString { Id = "Readme", Neutral = "readme.txt" });
             File.Delete(Path.Combine(_folder, "a.txt"));
 
             await _viewModel.CheckCommand.ExecuteAsync(null);
 
             var texts = _messages.GetMessages(PackageDesignerMessageCategory.Singleton).Select(m => m.Text).ToList();
-            Assert.Contains(string.Format(Resources.Required0PropertyEmpty1, Resources.Name, Resources.GeneralItemName), texts);
-            Assert.Contains(string.Format(Resources.Error_InvalidPackageId_0, "no-guid"), texts);
-            Assert.Contains(string.Format(Resources.Error_File0DoesNotExist, Path.Combine(_folder, "a.txt")), texts);
-            Assert.Contains(texts, t => t.StartsWith(string.Format(Resources.Error_DuplicateFileId_0, file.Id)));
-            Assert.Contains(texts, t => t.StartsWith(string.Format(Resources.Error_DuplicateComponentId_0, second.Id)));
-            Assert.Equal(5, texts.Count);
+            var expected = new[]
+            {
+                // A version that does not parse leaves the property empty.
+                string.Format(Resources.Required0PropertyEmpty1, Resources.Version, Resources.GeneralItemName),
+                string.Format(Resources.Error_InvalidPackageId_0, "no-guid"),
+                string.Format(Resources.Error_StringId_0_ReferencedByProp_1_DoesNotExist, "$Missing", Resources.ReadMe) + " [ Source: " + Resources.GeneralItemName + " (Demo) ]",
+                string.Format(Resources.WrongFormat, "{1234}", Resources.ProfileChangeItemPlugInName),
+                string.Format(Resources.Error_File0DoesNotExist, Path.Combine(_folder, "a.txt")),
+                Resources.Error_OverwriteVersionMustBeSet,
+                string.Format(Resources.DuplicateStringId_0, "Readme"),
+                string.Format(Resources.Error_InvalidStringId_0_WithFixHint, "a/b"),
+                string.Format(Resources.Error_DuplicateFileId_0, file.Id),
+                string.Format(Resources.Error_DuplicateComponentId_0, second.Id),
+            };
+            Assert.All(expected, text => Assert.Contains(texts, t => t.StartsWith(text)));
+            Assert.Equal(expected.Length, texts.Count);
         }
 
         [Fact]
