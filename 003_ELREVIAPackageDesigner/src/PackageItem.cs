@@ -229,7 +229,7 @@ namespace ELREVIA.PackageDesigner
             // license's component, and a missing ID counts as 0. An empty tree gives 1, and IDs 3
             // and 7 give 8.
             var licenseId = Children.OfType<ThirdPartyLicenseItem>().FirstOrDefault()?._id ?? 0;
-            var maxId = Math.Max(items.Any() ? items.Max(item => item.Id ?? 0) : 0, licenseId);
+            var maxId = items.Select(item => item.Id ?? 0).Append(licenseId).Max();
             _context.SetNextId(maxId);
         }
 
