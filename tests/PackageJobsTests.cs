@@ -136,8 +136,9 @@ namespace ElreVia.Tests
         public async Task OpenReadsTheSavedPackageIntoAnEqualTreeAndAFailedOpenCloses()
         {
             var package = await NewPackage();
-            File.WriteAllText(Path.Combine(_folder, "Demo 1.2.3.4.zip"), "license");
-            package.GetChild(ItemType.ThirdPartyLicenses).Property<FilePropertyValue>("Path").Source = Path.Combine(_folder, "Demo 1.2.3.4.zip");
+            var license = Path.Combine(_folder, "Demo 1.2.3.4.zip");
+            File.WriteAllText(license, "license");
+            package.GetChild(ItemType.ThirdPartyLicenses).Property<FilePropertyValue>("Path").Source = license;
             var saved = Serialize(package);
             _dialogs.SaveAsFile = _dialogs.OpenFile = Path.Combine(_folder, "demo.package");
             await _viewModel.SaveAsCommand.ExecuteAsync(null);
