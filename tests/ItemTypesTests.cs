@@ -53,7 +53,11 @@ namespace ElreVia.Tests
             Set(main.Add(ItemType.ProfileChange), "PlugIn", Guid.NewGuid().ToString(), "Version", "1.2.3.4");
             Set(main.Add(ItemType.File), "TargetFolder", "%AP_ROOT%", "Path", Source("a.txt"));
             Set(main.Add(ItemType.Folder), "TargetFolder", "%AP_ROOT%", "Path", Path.Combine(_folder, "src", "data"));
-            Set(main.Add(ItemType.Library), "Path", Source("util.compiled-library"));
+            var library = main.Add(ItemType.Library);
+            // A source library is taken only if the user says Yes; the prompt's default, No, leaves the path empty.
+            Set(library, "Path", Source("util.library"));
+            Assert.Null(library.GetPropertyValue("Path"));
+            Set(library, "Path", Source("util.compiled-library"));
             Set(main.Add(ItemType.Profile), "Path", Source("tool.profile.xml"), "CreateStartMenuLink", "True");
             Set(main.Add(ItemType.LibraryProfile), "Path", Source("tool.libraryprofile"));
             Set(main.Add(ItemType.OnlineHelpFile), "Culture", "de", "Path", Source("help.chm"));
@@ -67,6 +71,7 @@ namespace ElreVia.Tests
             var notes = package.GetChild(ItemType.ReleaseNotes);
             Set(notes.Add(ItemType.ReleaseNotesLocalization), "Path", Source("notes.html"));
             Set(notes.Add(ItemType.ReleaseNotesLocalization), "Culture", "de", "Path", Source("notes-de.html"));
+            Set(notes.Add(ItemType.ReleaseNotesLocalization), "Culture", "sr-Latn-RS", "Path", Source("notes-sr.html"));
             Set(package.GetChild(ItemType.ThirdPartyLicenses), "Path", Source("Tool 1.0.0.0.zip"));
 
             // Saving refuses a package with check messages, so the filled-in package must check clean.
@@ -79,7 +84,7 @@ namespace ElreVia.Tests
             Assert.Empty(reopened.Check());
             // Neither the 64-bit flag nor the release notes are in the manifest: they come back from the packed files.
             Assert.Equal("True", reopened.GetChild(ItemType.General).GetPropertyValue("64BitCompatible"));
-            Assert.Equal(new[] { "", "de" }, reopened.GetChild(ItemType.ReleaseNotes).Children.Select(n => n.GetPropertyValue("Culture")).OrderBy(c => c));
+            Assert.Equal(new[] { "", "de", "sr-Latn-RS" }, reopened.GetChild(ItemType.ReleaseNotes).Children.Select(n => n.GetPropertyValue("Culture")).OrderBy(c => c));
             Assert.Equal("notes-de.html", File.ReadAllText(Path.Combine(_folder, "package", "Release Notes", "release_notes_de.html")));
         }
 

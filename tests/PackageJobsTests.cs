@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -14,6 +15,7 @@ using _3S.ElreVia.Core.ComponentModel;
 using _3S.ElreVia.Core.Messages;
 using _3S.ElreVia.Core.Views;
 using _3S.ElreVia.HostStandIn;
+using _3S.ElreVia.PackageManagement;
 using CommunityToolkit.Mvvm.Messaging;
 using ELREVIA.PackageDesigner;
 using ELREVIA.PackageDesigner.DesignerProperties;
@@ -192,12 +194,18 @@ namespace ElreVia.Tests
             ((IItemWithIdProperty)copy).Id = file.Id;
             copy.Property<ExpandablePropertyValue>("Overwrite").Children.First().Value = "TargetVersionGreater";
             Set(Add(component, ItemType.ProfileChange), "PlugIn", "{1234}", "Version", "1.0");
+            var install = Add(component, ItemType.ExternalCall).GetChild(ItemType.Installation);
+            Set(install, "FileName", "setup.exe");
+            Set(Add(install, ItemType.Exit), "Code", "x");
             var second = (IItemWithIdProperty)Add(package, ItemType.Component);
             Set(second, "Name", "Second");
             second.Id = ((IItemWithIdProperty)component).Id;
             var strings = ((StringTableItem)package.GetChild(ItemType.StringTable)).Entries;
             strings.Add(new LocalizableString { Id = "Readme", Neutral = "x" });
             strings.Add(new LocalizableString { Id = "a/b", Neutral = "x" });
+            // Strings added without an Id yet are not written, so they are no duplicates.
+            strings.Add(new LocalizableString { Neutral = "y" });
+            strings.Add(new LocalizableString { Neutral = "z" });
             ((FileTableItem)package.GetChild(ItemType.FileTable)).Entries.Add(new LocalizableString { Id = "Readme", Neutral = "readme.txt" });
             File.Delete(Path.Combine(_folder, "a.txt"));
 
@@ -211,6 +219,7 @@ namespace ElreVia.Tests
                 string.Format(Resources.Error_InvalidPackageId_0, "no-guid"),
                 string.Format(Resources.Error_StringId_0_ReferencedByProp_1_DoesNotExist, "$Missing", Resources.ReadMe) + " [ Source: " + Resources.GeneralItemName + " (Demo) ]",
                 string.Format(Resources.WrongFormat, "{1234}", Resources.ProfileChangeItemPlugInName),
+                string.Format(Resources.Error_InvalidValue_0_ForIntProperty_1, "x", Resources.ExitItem_Code),
                 string.Format(Resources.Error_File0DoesNotExist, Path.Combine(_folder, "a.txt")),
                 Resources.Error_OverwriteVersionMustBeSet,
                 string.Format(Resources.DuplicateStringId_0, "Readme"),
@@ -282,7 +291,8 @@ namespace ElreVia.Tests
             await _viewModel.SaveCommand.ExecuteAsync(null);
 
             Assert.Empty(_dialogs.Errors);
-            Assert.Equal(new[] { file + ", CN=PackageJobsTest, http://tsa.test", file + ", CN=PackageJobsTest, none" }, _packageEngine.Signings);
+            // Each signed archive is built beside the build folder and then replaces the file.
+            Assert.Equal(new[] { "CN=PackageJobsTest, http://tsa.test", "CN=PackageJobsTest, none" }, _packageEngine.Signings.Select(s => s.Substring(s.IndexOf(", ") + 2)));
             Assert.True(File.Exists(file));
             Assert.False(File.Exists(file + "-orig"));
 
@@ -292,6 +302,8 @@ namespace ElreVia.Tests
             var error = Assert.Single(_dialogs.Errors);
             Assert.Contains(Resources.Error_SignPackage_LoadPkcs12File0.Replace("{0}", ""), error);
             Assert.Contains(_messages.GetMessages(PackageDesignerMessageCategory.Singleton), m => m.Text == error);
+            // A failed save keeps the package saved before.
+            Assert.True(File.Exists(file));
 
             // The failed save did not count: Close asks, Yes saves again, which fails again, so the package stays.
             _dialogs.Answers.Enqueue(PromptResult.Yes);
@@ -299,6 +311,14 @@ namespace ElreVia.Tests
             Assert.Single(_dialogs.Prompts);
             Assert.Equal(2, _dialogs.Errors.Count);
             Assert.NotNull(_viewModel.Package);
+
+            // Signing itself fails, as when the time stamp server cannot be reached: the package saved before stays too.
+            ComponentModel.Singleton.Register(new FailingPackageEngine());
+            _dialogs.Signing = new[] { certificate, "secret", "http://tsa.test" };
+            await _viewModel.SigningCommand.ExecuteAsync(null);
+            await _viewModel.SaveCommand.ExecuteAsync(null);
+            Assert.Contains(Resources.Error_SignPackage_Signing0.Replace("{0}", ""), _dialogs.Errors.Last());
+            Assert.True(File.Exists(file));
         }
 
         /// <summary>New, then what the user fills in: package name and version, a component with a file item and a folder item.</summary>
@@ -363,6 +383,13 @@ namespace ElreVia.Tests
                 process.WaitForExit();
                 Assert.True(process.ExitCode == 0, error);
             }
+        }
+
+        /// <summary>The host's package engine with a signing that fails.</summary>
+        private sealed class FailingPackageEngine : IPackageEngine11
+        {
+            public void SignPackageFile(string source, string target, X509Certificate2 certificate, string timeStampAuthority) =>
+                throw new IOException("The time stamp server cannot be reached.");
         }
 
         /// <summary>Stands in for the designer's view factory (the real view needs WPF): the frame finds it by the same type GUID.</summary>

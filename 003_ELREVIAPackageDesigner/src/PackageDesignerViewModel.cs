@@ -171,9 +171,9 @@ namespace ELREVIA.PackageDesigner
         }
 
         /// <summary>
-        /// Builds the manifest and content in a temporary folder, zips it over the target file,
-        /// then signs it. Without a target path it defers to SaveAs, which calls back here once a
-        /// path is set.
+        /// Builds the manifest and content in a temporary folder, zips and signs it, then puts it
+        /// over the target file. Without a target path it defers to SaveAs, which calls back here
+        /// once a path is set.
         /// </summary>
         private async Task Save()
         {
@@ -188,6 +188,7 @@ namespace ELREVIA.PackageDesigner
 
             var tempPacDesDir = Path.Combine(Path.GetTempPath(), "PackageDesigner", "Build - " + Path.GetRandomFileName());
             var manifest = Path.Combine(tempPacDesDir, "package.manifest");
+            var tempPackageFile = tempPacDesDir + ".package";
 
             try
             {
@@ -209,19 +210,21 @@ namespace ELREVIA.PackageDesigner
 
                 Package.PackContentToPackage(tempPacDesDir);
 
-                // CreateFromDirectory throws if the target exists, so the old archive is deleted
-                // first. A failure after this point leaves no archive at the path.
+                // The archive is zipped and signed beside the build folder; only then does it
+                // replace the old one, so a failure leaves the old archive at the path.
+                await Task.Run(() =>
+                {
+                    global::System.IO.Compression.ZipFile.CreateFromDirectory(tempPacDesDir, tempPackageFile);
+                });
+
+                SignPackageFile(tempPackageFile);
+
                 if (AuthFile.Exists(_packageFile))
                 {
                     AuthFile.Delete(_packageFile);
                 }
 
-                await Task.Run(() =>
-                {
-                    global::System.IO.Compression.ZipFile.CreateFromDirectory(tempPacDesDir, _packageFile);
-                });
-
-                SignPackageFile(_packageFile);
+                LongPathFile.Move(tempPackageFile, _packageFile);
 
                 // Updated only after zipping and signing succeed; any exception skips it, so
                 // MaybePromptSave treats the save as failed.
@@ -235,11 +238,12 @@ namespace ELREVIA.PackageDesigner
             }
             finally
             {
-                // The build folder is removed on success and on failure.
+                // The build folder and archive are removed on success and on failure.
                 if (LongPathDirectory.Exists(tempPacDesDir))
                 {
                     LongPathDirectory.SafeDeleteDir(tempPacDesDir, true /*recurse*/);
                 }
+                LongPathFile.SafeDeleteFile(tempPackageFile);
             }
         }
 

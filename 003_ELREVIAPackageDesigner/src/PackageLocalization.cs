@@ -116,6 +116,7 @@ namespace ELREVIA.PackageDesigner
 
             // check for strings with equal id
             var duplicateIds = Strings.Concat(Files)
+                                .Where(e => !string.IsNullOrWhiteSpace(e.Id))
                                 .GroupBy(e => e.Id)
                                 .Where(group => group.Count() > 1);
 

@@ -5,10 +5,22 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
 {
     /// <summary>
     /// Nullable integer. Text that does not parse or is out of range, such as "2147483648", leaves
-    /// Data null.
+    /// Data null and stays the Value, so Check reports it.
     /// </summary>
     public class IntegerProperty : TypedProperty<int?>
     {
+        private string _text;
+
+        public override string Value
+        {
+            get => Data.HasValue ? base.Value : _text;
+            set
+            {
+                _text = value;
+                base.Value = value;
+            }
+        }
+
         public IntegerProperty(string name, string description, bool required, bool serializable,
             string serializationName) : base(name, description, required, serializable, serializationName)
         {

@@ -55,8 +55,8 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
                 SetProperty(ref _source, value);
                 OnPropertyChanged(nameof(ItemName));
 
-                // Value follows every Source change as its bare item name.
-                Value = ItemName;
+                // Value follows every Source change as its bare item name, and is cleared with it.
+                Value = _source == null ? null : ItemName;
 
                 // Raised only on a real change, using ordinal string comparison.
                 if (oldSource != _source)

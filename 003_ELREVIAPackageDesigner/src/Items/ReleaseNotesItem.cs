@@ -17,11 +17,12 @@ namespace ELREVIA.PackageDesigner.Items;
 public sealed class ReleaseNotesItem : PackageDesignerItem
 {
     /// <summary>
-    /// The regex takes an optional two-letter language and an optional two-letter region. For
-    /// example, "release_notes_de-DE.html" gives "de" and "DE", and "release_notes.html" gives
-    /// neither.
+    /// The regex takes an optional two- or three-letter language and, after a hyphen, the rest of
+    /// the culture name up to the extension. For example, "release_notes_de-DE.html" gives "de"
+    /// and "DE", "release_notes_sr-Latn-RS.html" gives "sr" and "Latn-RS", and
+    /// "release_notes.html" gives neither.
     /// </summary>
-    private static readonly Regex RegexReleaseNotes = new Regex("(release_notes){1}[_]?([A-Za-z]{02})?[-]?([A-Za-z]{02})?", RegexOptions.Compiled);
+    private static readonly Regex RegexReleaseNotes = new Regex("(release_notes){1}[_]?([A-Za-z]{2,3})?(?:-([A-Za-z0-9-]+))?\\.", RegexOptions.Compiled);
 
     public override Cardinality AllowedChildCount(ItemType itemType)
     {

@@ -300,7 +300,7 @@ namespace ELREVIA.PackageDesigner.Views
                     {
                         var isTarget = target.CanAddChild(_clipboardItem.Item2);
                         // Falls back to the target's parent, so pasting onto a sibling is allowed.
-                        var isTargetParent = !isTarget && target.Parent.CanAddChild(_clipboardItem.Item2);
+                        var isTargetParent = !isTarget && target.Parent?.CanAddChild(_clipboardItem.Item2) == true;
                         e.CanExecute = isTarget || isTargetParent;
                     }
                 }
