@@ -318,7 +318,7 @@ namespace ELREVIA.PackageDesigner
                 return false;
             }
 
-            if (!item.IsParentOf(child))
+            if (child.Parent != item)
             {
                 return false;
             }

@@ -53,7 +53,7 @@ namespace ELREVIA.PackageDesigner
             {
                 using (var fileStream = AuthFile.OpenRead(path))
                 {
-                    var peReader = new PEReader(fileStream);
+                    using var peReader = new PEReader(fileStream);
                     var metadataReader = peReader.GetMetadataReader();
                     var assemblyDefinition = metadataReader.GetAssemblyDefinition();
 

@@ -290,6 +290,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
             var result = true;
             if (converter != null)
             {
+                IProgressCallback callback = null;
                 try
                 {
                     // Native device description files skip conversion; only their required
@@ -301,19 +302,20 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
                         return true;
                     }
 #pragma warning disable IDE0068
-                    if (converter != null)
+                    if (converter == null)
                     {
                         converter = factory.Create();
                     }
 #pragma warning restore IDE0068
-                    var callback = APEnvironment.Engine.StartLengthyOperation();
+                    callback = APEnvironment.Engine.StartLengthyOperation();
                     callback.Abortable = false;
                     result = DoImport(file, converter, callback, out renamedFile);
-                    callback?.Finish();
                 }
                 finally
                 {
-                    // Resets the wait cursor even when the import throws.
+                    // Finishes the operation and resets the wait cursor even when the import
+                    // throws.
+                    callback?.Finish();
                     System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                 }
             }
@@ -326,7 +328,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
         {
             renamedFile = string.Empty;
 
-            var stream = AuthFile.OpenRead(file);
+            using var stream = AuthFile.OpenRead(file);
             if (converter is IDeviceDescriptionConverter2 converter2)
             {
                 converter2.Import(stream, file, NotificationHandler);

@@ -141,7 +141,7 @@ namespace ELREVIA.PackageDesigner.Items
 				item.Parent = this;
 
 			// Activate item if its parent is active
-			if (item is ObservableRecipient recipient)
+			if (item is ObservableRecipient recipient && IsActive)
 				recipient.IsActive = true;
 
 			// Child counts feed AllowedChildCount, so the add commands must re-evaluate

@@ -81,9 +81,8 @@ public sealed class ThirdPartyLicenseItem : AbstractPathBasedItem
         // taken from it.
         IPackageDesignerItem packageDesignerItem = _itemProvider.CreatePackageDesignerItem(ItemType.Component, Parent);
         packageDesignerItem.Deserialize(element);
-        // If parsing fails, the id becomes 0 rather than staying unset.
-        int.TryParse(packageDesignerItem.GetPropertyValue("Id"), out var result);
-        _id = result;
+        // If parsing fails, the id stays unset, so the next save allocates one.
+        _id = int.TryParse(packageDesignerItem.GetPropertyValue("Id"), out var result) ? result : null;
         if (packageDesignerItem.Children.OfType<FileItem>().FirstOrDefault() is FileItem fileItem && fileItem.GetProperty<FilePropertyValue>("Path", out var property))
         {
             this.GetProperty<FilePropertyValue>("Path", out var property2);
