@@ -196,9 +196,9 @@ namespace PELTELOR.ElreVia.IIOTLibraries
 
 		internal IResolutionInfo GetResolutionInfo(string stPlaceholder)
 		{
-			if (s_dictResolutions.TryGetValue(stPlaceholder, out var s))
+			if (s_dictResolutions.TryGetValue(stPlaceholder, out var resolutionInfo))
 			{
-				return s;
+				return resolutionInfo;
 			}
 			return null;
 		}
