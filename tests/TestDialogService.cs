@@ -69,13 +69,13 @@ namespace ElreVia.Tests
             return Answers.Count > 0 ? Answers.Dequeue() : defaultResult;
         }
 
-        public bool UpdateSigningConfiguration(ref string pkcs11File, ref string password, ref string tsaTimestampUrl)
+        public bool UpdateSigningConfiguration(ref string pkcs12File, ref string password, ref string tsaTimestampUrl)
         {
             if (Signing == null)
             {
                 return false;
             }
-            pkcs11File = Signing[0];
+            pkcs12File = Signing[0];
             password = Signing[1];
             tsaTimestampUrl = Signing[2];
             return true;

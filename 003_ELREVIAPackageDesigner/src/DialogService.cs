@@ -139,9 +139,9 @@ namespace ELREVIA.PackageDesigner
         /// own dialogs. It uses the same owner handling as GetInput. The three ref values are
         /// overwritten only when the user confirms.
         /// </summary>
-        public bool UpdateSigningConfiguration(ref string pkcs11File, ref string password, ref string tsaTimestampUrl)
+        public bool UpdateSigningConfiguration(ref string pkcs12File, ref string password, ref string tsaTimestampUrl)
         {
-            var panel = new SigningConfigurationPanel(this, pkcs11File, password, tsaTimestampUrl)
+            var panel = new SigningConfigurationPanel(this, pkcs12File, password, tsaTimestampUrl)
             {
                 Owner = Application.Current?.MainWindow
             };
@@ -153,7 +153,7 @@ namespace ELREVIA.PackageDesigner
             var result = panel.ShowDialog();
             if (result == true)
             {
-                pkcs11File = panel.PKCS12File;
+                pkcs12File = panel.PKCS12File;
                 password = panel.Password;
                 tsaTimestampUrl = panel.TsaTimestampUrl;
             }

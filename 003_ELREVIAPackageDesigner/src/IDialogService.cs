@@ -20,6 +20,6 @@ namespace ELREVIA.PackageDesigner
         PromptResult ShowPromptMessage(string text, PromptChoice choice, PromptResult defaultResult,
             string messageKey = null);
 
-        bool UpdateSigningConfiguration(ref string pkcs11File, ref string password, ref string tsaTimestampUrl);
+        bool UpdateSigningConfiguration(ref string pkcs12File, ref string password, ref string tsaTimestampUrl);
     }
 }

@@ -24,8 +24,8 @@ namespace ELREVIA.PackageDesigner
         private PackageItem _package;
         private string _packageFile;
 
-        private string _pkcs11File;
-        private string _pkcs11FilePassword;
+        private string _pkcs12File;
+        private string _pkcs12FilePassword;
         private string _tsaTimestampUrl;
 
         /// <summary>
@@ -186,13 +186,13 @@ namespace ELREVIA.PackageDesigner
             if (!PreSaveCheck())
                 return;
 
-            var tempPacDesDir = Path.Combine(Path.GetTempPath(), "PackageDesigner", "Build - " + Path.GetRandomFileName());
-            var manifest = Path.Combine(tempPacDesDir, "package.manifest");
-            var tempPackageFile = tempPacDesDir + ".package";
+            var buildDirectory = Path.Combine(Path.GetTempPath(), "PackageDesigner", "Build - " + Path.GetRandomFileName());
+            var manifestPath = Path.Combine(buildDirectory, "package.manifest");
+            var tempPackageFile = buildDirectory + ".package";
 
             try
             {
-                LongPathDirectory.CreateDirectory(tempPacDesDir, createWithSubDir: true);
+                LongPathDirectory.CreateDirectory(buildDirectory, createWithSubDir: true);
 
                 await Task.Run(() =>
                 {
@@ -202,19 +202,19 @@ namespace ELREVIA.PackageDesigner
 
                     // OpenOrCreate does not truncate, but the build folder is new for every save,
                     // so no older manifest can remain.
-                    using (var fs = new AuthFileStream(manifest, FileMode.OpenOrCreate, FileAccess.Write))
+                    using (var fs = new AuthFileStream(manifestPath, FileMode.OpenOrCreate, FileAccess.Write))
                     {
                         doc.Save(fs);
                     }
                 });
 
-                Package.PackContentToPackage(tempPacDesDir);
+                Package.PackContentToPackage(buildDirectory);
 
                 // The archive is zipped and signed beside the build folder; only then does it
                 // replace the old one, so a failure leaves the old archive at the path.
                 await Task.Run(() =>
                 {
-                    global::System.IO.Compression.ZipFile.CreateFromDirectory(tempPacDesDir, tempPackageFile);
+                    global::System.IO.Compression.ZipFile.CreateFromDirectory(buildDirectory, tempPackageFile);
                 });
 
                 SignPackageFile(tempPackageFile);
@@ -239,9 +239,9 @@ namespace ELREVIA.PackageDesigner
             finally
             {
                 // The build folder and archive are removed on success and on failure.
-                if (LongPathDirectory.Exists(tempPacDesDir))
+                if (LongPathDirectory.Exists(buildDirectory))
                 {
-                    LongPathDirectory.SafeDeleteDir(tempPacDesDir, true /*recurse*/);
+                    LongPathDirectory.SafeDeleteDir(buildDirectory, true /*recurse*/);
                 }
                 LongPathFile.SafeDeleteFile(tempPackageFile);
             }
@@ -268,13 +268,13 @@ namespace ELREVIA.PackageDesigner
         /// </summary>
         private void SignPackageFile(string path)
         {
-            if (!string.IsNullOrWhiteSpace(_pkcs11File) && !string.IsNullOrWhiteSpace(_pkcs11FilePassword))
+            if (!string.IsNullOrWhiteSpace(_pkcs12File) && !string.IsNullOrWhiteSpace(_pkcs12FilePassword))
             {
                 global::System.Security.Cryptography.X509Certificates.X509Certificate2 certificate;
 
                 try
                 {
-                    certificate = new global::System.Security.Cryptography.X509Certificates.X509Certificate2(_pkcs11File, _pkcs11FilePassword, global::System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.UserKeySet);
+                    certificate = new global::System.Security.Cryptography.X509Certificates.X509Certificate2(_pkcs12File, _pkcs12FilePassword, global::System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.UserKeySet);
                 }
                 catch (Exception ex)
                 {
@@ -316,8 +316,8 @@ namespace ELREVIA.PackageDesigner
             }
 
             _packageFile = null;
-            _pkcs11File = null;
-            _pkcs11FilePassword = null;
+            _pkcs12File = null;
+            _pkcs12FilePassword = null;
             _tsaTimestampUrl = null;
         }
 
@@ -343,7 +343,7 @@ namespace ELREVIA.PackageDesigner
 
         private Task ConfigureSigning()
         {
-            _dialogService.UpdateSigningConfiguration(ref _pkcs11File, ref _pkcs11FilePassword, ref _tsaTimestampUrl);
+            _dialogService.UpdateSigningConfiguration(ref _pkcs12File, ref _pkcs12FilePassword, ref _tsaTimestampUrl);
 
             return Task.CompletedTask;
         }

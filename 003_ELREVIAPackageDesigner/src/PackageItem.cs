@@ -213,10 +213,10 @@ namespace ELREVIA.PackageDesigner
                 }
             }
 
-            var targetDirectoryDefintionsElement = element.Element("TargetDirectoryDefinitions");
-            if (targetDirectoryDefintionsElement != null && targetDirectoryDefintionsElement.HasElements)
+            var targetDirectoryDefinitionsElement = element.Element("TargetDirectoryDefinitions");
+            if (targetDirectoryDefinitionsElement != null && targetDirectoryDefinitionsElement.HasElements)
             {
-                this.GetChild(ItemType.TargetDirectoryDefinitions).Deserialize(targetDirectoryDefintionsElement);
+                this.GetChild(ItemType.TargetDirectoryDefinitions).Deserialize(targetDirectoryDefinitionsElement);
             }
 
             // Release notes read from the package element itself, not from a child element.

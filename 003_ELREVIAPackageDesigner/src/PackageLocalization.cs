@@ -39,9 +39,9 @@ namespace ELREVIA.PackageDesigner
                 return;
             }
 
-            string workingDir;
+            string workingDir = _packageContext.WorkingDirectory;
             // Without a valid, existing working directory, every entry loads as a plain string.
-            bool isValidWorkingDir = FileUtils.IsValidPath(workingDir = _packageContext.WorkingDirectory) && Directory.Exists(workingDir);
+            bool isValidWorkingDir = FileUtils.IsValidPath(workingDir) && Directory.Exists(workingDir);
 
             // strings
             foreach (var xString in element.Elements("String"))

@@ -88,10 +88,10 @@ namespace ELREVIA.PackageDesigner
 
             try
             {
-                var plugInPath1 = AssemblyName.GetAssemblyName(path1);
-                var plugInPath2 = AssemblyName.GetAssemblyName(path2);
+                var assemblyName1 = AssemblyName.GetAssemblyName(path1);
+                var assemblyName2 = AssemblyName.GetAssemblyName(path2);
 
-                if (plugInPath1.Version != plugInPath2.Version || plugInPath1.Name != plugInPath2.Name)
+                if (assemblyName1.Version != assemblyName2.Version || assemblyName1.Name != assemblyName2.Name)
                 {
                     message = new PackageDesignerMessage(string.Format(Properties.Resources.DifferentAssemblies, NamePlugin));
                     return false;

@@ -34,11 +34,11 @@ namespace ELREVIA.PackageDesigner
 
         public static void SerializePropertyWithChildren(this IPropertyValue property, XContainer parent)
         {
-            var strct = parent.AddElement(property.SerializationName);
+            var element = parent.AddElement(property.SerializationName);
 
             foreach (var child in property.Children)
             {
-                child.Serialize(strct);
+                child.Serialize(element);
             }
         }
     }

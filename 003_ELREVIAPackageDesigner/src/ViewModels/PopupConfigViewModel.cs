@@ -347,10 +347,10 @@ namespace ELREVIA.PackageDesigner.ViewModels
                     case InsertionPosition.Before:
                         // A command whose GUID is null never matches, even when the stored command
                         // GUID is also null.
-                        var existing = Items.OfType<CommandConfigViewModel>().FirstOrDefault(item => item.CommandGuid.HasValue && item.CommandGuid == commandPosition.CommandProperty.Data);
-                        if (existing != null)
+                        var followingCommand = Items.OfType<CommandConfigViewModel>().FirstOrDefault(item => item.CommandGuid.HasValue && item.CommandGuid == commandPosition.CommandProperty.Data);
+                        if (followingCommand != null)
                         {
-                            existing.InsertCommandAbove();
+                            followingCommand.InsertCommandAbove();
                         }
                         else
                         {
@@ -358,10 +358,10 @@ namespace ELREVIA.PackageDesigner.ViewModels
                         }
                         break;
                     case InsertionPosition.After:
-                        var existing2 = Items.OfType<CommandConfigViewModel>().FirstOrDefault(item => item.CommandGuid.HasValue && item.CommandGuid == commandPosition.CommandProperty.Data);
-                        if (existing2 != null)
+                        var precedingCommand = Items.OfType<CommandConfigViewModel>().FirstOrDefault(item => item.CommandGuid.HasValue && item.CommandGuid == commandPosition.CommandProperty.Data);
+                        if (precedingCommand != null)
                         {
-                            existing2.InsertCommandBelow();
+                            precedingCommand.InsertCommandBelow();
                         }
                         else
                         {

@@ -14,6 +14,6 @@ namespace ELREVIA.PackageDesigner.Views
         /// Pairs the GUID sent to the clipboard with the item it stands for; a default value holds
         /// Guid.Empty and null.
         /// </summary>
-        private (Guid, IPackageDesignerItem) _clipboardItem;
+        private (Guid Token, IPackageDesignerItem Item) _clipboardItem;
     }
 }

@@ -190,7 +190,7 @@ namespace ELREVIA.PackageDesigner.Views
             if (item?.Parent != null && item.Parent.CanAddChild(item))
             {
                 _clipboardItem = (Guid.NewGuid(), item);
-                Clipboard.SetData(ClipboardFormat_Cut, _clipboardItem.Item1.ToString());
+                Clipboard.SetData(ClipboardFormat_Cut, _clipboardItem.Token.ToString());
                 item.Parent.RemoveChild(item);
                 treeView.Focus();
             }
@@ -207,7 +207,7 @@ namespace ELREVIA.PackageDesigner.Views
             if (item?.Parent != null && item.Parent.CanAddChild(item))
             {
                 _clipboardItem = (Guid.NewGuid(), item);
-                Clipboard.SetData(ClipboardFormat_Copy, _clipboardItem.Item1.ToString());
+                Clipboard.SetData(ClipboardFormat_Copy, _clipboardItem.Token.ToString());
             }
             return Task.CompletedTask;
         }
@@ -223,9 +223,9 @@ namespace ELREVIA.PackageDesigner.Views
             {
                 // A GUID that does not match was placed by an earlier or different clipboard
                 // operation and is ignored.
-                if (guid == _clipboardItem.Item1)
+                if (guid == _clipboardItem.Token)
                 {
-                    _clipboardItem.Item2.MoveTo(target, asCopy);
+                    _clipboardItem.Item.MoveTo(target, asCopy);
                     // A pasted cut is spent, so a second paste does nothing; a copy can be pasted
                     // again and again.
                     if (!asCopy) _clipboardItem = default((Guid, IPackageDesignerItem));
@@ -241,7 +241,7 @@ namespace ELREVIA.PackageDesigner.Views
                 item.Parent.RemoveChild(item);
                 // Forgets the held item when it or any of its descendants is deleted, so it cannot
                 // be pasted back.
-                if (ReferenceEquals(_clipboardItem.Item2, item) || item.Children.Traverse(c => c.Children).Contains(_clipboardItem.Item2))
+                if (ReferenceEquals(_clipboardItem.Item, item) || item.Children.Traverse(c => c.Children).Contains(_clipboardItem.Item))
                 {
                     _clipboardItem = default((Guid, IPackageDesignerItem));
                 }
@@ -296,11 +296,11 @@ namespace ELREVIA.PackageDesigner.Views
                 var guidString = (Clipboard.GetData(ClipboardFormat_Copy) as string) ?? (Clipboard.GetData(ClipboardFormat_Cut) as string);
                 if (Guid.TryParse(guidString, out var guid))
                 {
-                    if (guid == _clipboardItem.Item1)
+                    if (guid == _clipboardItem.Token)
                     {
-                        var isTarget = target.CanAddChild(_clipboardItem.Item2);
+                        var isTarget = target.CanAddChild(_clipboardItem.Item);
                         // Falls back to the target's parent, so pasting onto a sibling is allowed.
-                        var isTargetParent = !isTarget && target.Parent?.CanAddChild(_clipboardItem.Item2) == true;
+                        var isTargetParent = !isTarget && target.Parent?.CanAddChild(_clipboardItem.Item) == true;
                         e.CanExecute = isTarget || isTargetParent;
                     }
                 }

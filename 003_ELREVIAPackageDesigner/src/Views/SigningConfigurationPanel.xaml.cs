@@ -9,7 +9,7 @@ namespace ELREVIA.PackageDesigner.Views
     {
         private readonly IDialogService _dialogService;
 
-        public SigningConfigurationPanel(IDialogService dialogService, string pkcs11File, string password, string tsaTimestampUrl)
+        public SigningConfigurationPanel(IDialogService dialogService, string pkcs12File, string password, string tsaTimestampUrl)
         {
             InitializeComponent();
 
@@ -17,7 +17,7 @@ namespace ELREVIA.PackageDesigner.Views
 
             _dialogService = dialogService;
             // Null arguments become empty strings, so the boxes never hold null.
-            pkcs12FileTextBox.Text = pkcs11File ?? "";
+            pkcs12FileTextBox.Text = pkcs12File ?? "";
             passwordBox.Password = password ?? "";
             tsaTimestampUrlTextBox.Text = tsaTimestampUrl ?? "";
         }
