@@ -128,7 +128,7 @@ namespace ELREVIA.PackageDesigner
             if (!await MaybePromptSave())
                 return;
 
-            if (!_dialogService.SelectFile(out var packageFile, out _, "Package files (*.package)|*.package"))
+            if (!_dialogService.SelectFile(out var packageFile, out _, FileFilters.Package))
                 return;
 
             // A random folder name keeps each opened package apart from earlier extractions.
@@ -252,9 +252,7 @@ namespace ELREVIA.PackageDesigner
             if (!PreSaveCheck())
                 return;
 
-            var filter = "Package files (*.package)|*.package";
-
-            if (_dialogService.SaveFile(out var file, filter))
+            if (_dialogService.SaveFile(out var file, FileFilters.Package))
             {
                 _packageFile = file.FullName;
                 await Save();

@@ -50,7 +50,7 @@ namespace ELREVIA.PackageDesigner.Items
                 // to the fixed version 3.5.18.0.
                 if (this.GetProperty("RequiredCompilerVersion", out VersionProperty prop) && prop.Data != null)
                 {
-                    return new Version(3, 5, 18, 0);
+                    return new Version(Constants.MinVersionForRequiredCompilerVersion);
                 }
                 return base.RequiredInstallerVersion;
             }
@@ -302,10 +302,10 @@ namespace ELREVIA.PackageDesigner.Items
             if (prop != null && prop.Data != null
                 && e.PropertyName == nameof(prop.Data))
             {
-                Messenger.Send(new RequiredInstallerVersionMessage(new Version(3, 5, 18, 0))
+                Messenger.Send(new RequiredInstallerVersionMessage(new Version(Constants.MinVersionForRequiredCompilerVersion))
                 {
                     VersionTooLow = v => ((IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(String.Format(
-                            Resources.RaiseRequiredInstallerVersionForCompilerVersion, "3.5.18.0", "3.5.18.0"),
+                            Resources.RaiseRequiredInstallerVersionForCompilerVersion, Constants.MinVersionForRequiredCompilerVersion, Constants.MinVersionForRequiredCompilerVersion),
                             PromptChoice.OKCancel, PromptResult.Cancel, Resources.DoNotShowThisMessageAgain,
                             "RIV_RequiredCompilerVersion", "RIV_RequiredCompilerVersion_Key") ==  PromptResult.Cancel
                 });

@@ -42,7 +42,7 @@ namespace ELREVIA.PackageDesigner.Items
             yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation");
             // The file filter admits both the ".profile.xml" and ".profile" extensions.
             yield return new DesignerProperties.FilePropertyValue(Resources.PathName, Resources.Desc_Path_MinimalProfile, true, true, 
-                    "Path", "Profile files (*.profile.xml;*.profile)|*.profile.xml;*.profile", profile, dialogService, true, 1);
+                    "Path", FileFilters.Profiles, profile, dialogService, true, 1);
         }
     }
 

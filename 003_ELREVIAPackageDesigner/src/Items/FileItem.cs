@@ -71,7 +71,7 @@ namespace ELREVIA.PackageDesigner.Items
             // apply installer version if there are files in the x64 folder
             if (HasX64File(out string path))
             {
-                Messenger.Send(new RequiredInstallerVersionMessage(new Version(3, 5, 17, 0))
+                Messenger.Send(new RequiredInstallerVersionMessage(new Version(Constants.MinVersionForX64Support))
                 {
                     VersionMatches = (Version v) =>
                     {
@@ -143,7 +143,7 @@ namespace ELREVIA.PackageDesigner.Items
             // if the source file has a x64 subfolder
             if (!_duringDeserializaion && sender is FilePropertyValue && HasX64File(out string _))
             {
-                Messenger.Send(new RequiredInstallerVersionMessage(new Version(3, 5, 17, 0))
+                Messenger.Send(new RequiredInstallerVersionMessage(new Version(Constants.MinVersionForX64Support))
                 {
                     VersionTooLow = (Version v) => ((IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(Resources.RaiseRequiredInstallerVersionForX64Folder_File,
                                PromptChoice.OKCancel, PromptResult.Cancel, Resources.DoNotShowThisMessageAgain,

@@ -63,7 +63,7 @@ namespace ELREVIA.PackageDesigner.Items
 				{
 					// Picking a ".library" file asks for confirmation. Answering No clears the
 					// source again, and "do not show again" is keyed to this prompt.
-					if ((prop.Source?.EndsWith(".library") ?? false)
+					if ((prop.Source?.EndsWith(Constants.SourceLibraryExtension) ?? false)
 						&& ((IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(Resources.NotASourceLib, PromptChoice.YesNo, PromptResult.No, Resources.DoNotShowThisMessageAgain, "AddSourceLibPrompt", "AddSourceLibPromptKey") == PromptResult.No)
 					{
 						prop.Source = null;
@@ -74,7 +74,7 @@ namespace ELREVIA.PackageDesigner.Items
 
 		private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService, string library)
 		{
-			yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_Library, true, true, "Path", "Library files (*.library;*.compiled-library;*.compiled-library-v3)|*.library;*.compiled-library;*.compiled-library-v3", library, dialogService, true, 1);
+			yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_Library, true, true, "Path", FileFilters.Library, library, dialogService, true, 1);
 			yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation");
 		}
 	}

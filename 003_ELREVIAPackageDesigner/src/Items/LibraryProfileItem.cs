@@ -33,7 +33,7 @@ namespace ELREVIA.PackageDesigner.Items
         private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService, string libraryProfile) 
         {
             // Only files with the ".libraryprofile" extension are offered in the file dialog.
-            yield return new DesignerProperties.FilePropertyValue(Resources.PathName, Resources.Desc_Path_LibraryProfile, true, true, "Path", "Library Profile files (*.libraryprofile)|*.libraryprofile",
+            yield return new DesignerProperties.FilePropertyValue(Resources.PathName, Resources.Desc_Path_LibraryProfile, true, true, "Path", FileFilters.LibraryProfile,
                                                             libraryProfile, dialogService, true, 1);
             yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation");
         }

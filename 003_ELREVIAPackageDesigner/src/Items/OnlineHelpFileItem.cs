@@ -56,7 +56,7 @@ namespace ELREVIA.PackageDesigner.Items
             // Offers every culture name known to the runtime, sorted; the invariant culture
             // appears as an empty name at the top.
             yield return new SelectionPropertyValue(Resources.CultureString, Resources.CultureDesc, true, true, "Culture", culture, CultureInfo.GetCultures(CultureTypes.AllCultures).Select(c => c.Name).OrderBy(s => s).ToArray());
-            yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_OnlineHelpFile, true, true, "Path", "Online help files (*.chm;*.htm;*.html)|*.chm;*.htm;*.html", onlineHelpFile, dialogService);
+            yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_OnlineHelpFile, true, true, "Path", FileFilters.OnlineHelpFile, onlineHelpFile, dialogService);
         }
 
         protected override HashSet<string> AllowedChildNodes => s_allowedChildNodes;

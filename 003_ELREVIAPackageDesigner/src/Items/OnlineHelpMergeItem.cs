@@ -28,7 +28,7 @@ namespace ELREVIA.PackageDesigner.Items
         private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService, string? onlineHelpMerge)
         {
             yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation");
-            yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_OnlineHelpMerge, true, true, "Path", "Online help merge files (*.merge)|*.merge", onlineHelpMerge, dialogService);
+            yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_OnlineHelpMerge, true, true, "Path", FileFilters.OnlineHelpMerge, onlineHelpMerge, dialogService);
         }
     }
 }

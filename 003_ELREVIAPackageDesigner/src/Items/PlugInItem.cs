@@ -155,8 +155,8 @@ namespace ELREVIA.PackageDesigner.Items
 			return new List<IPropertyValue>
 			{
 				new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation"),
-				new FilePropertyValue(Resources.PlugInPathName, Resources.PlugInPathDescription, true, true, "Path", "PlugIn files (*.plugin.dll)|*.plugin.dll", null, dialogService, false, 1),
-				new FilePropertyValue(Resources.Pathx64Name, Resources.Pathx64Description, false, false, XmlTag_Path64, "PlugIn files (*.plugin.dll)|*.plugin.dll", null, dialogService, false, 1),
+				new FilePropertyValue(Resources.PlugInPathName, Resources.PlugInPathDescription, true, true, "Path", FileFilters.PlugIn, null, dialogService, false, 1),
+				new FilePropertyValue(Resources.Pathx64Name, Resources.Pathx64Description, false, false, XmlTag_Path64, FileFilters.PlugIn, null, dialogService, false, 1),
 			};
 		}
 

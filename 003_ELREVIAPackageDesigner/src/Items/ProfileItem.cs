@@ -36,7 +36,7 @@ namespace ELREVIA.PackageDesigner.Items
         /// </summary>
         private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService)
         {
-            yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_Profile, true, true, "Path", "Profile files (*.profile.xml;*.profile)|*.profile.xml;*.profile", null, dialogService);
+            yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_Profile, true, true, "Path", FileFilters.Profiles, null, dialogService);
             yield return new BooleanPropertyValue(Resources.CreateStartMenuLinkName, Resources.Desc_CreateStartMenuLink, false, true, "CreateStartMenuLink", null);
             yield return new BooleanPropertyValue(Resources.CreateDesktopLinkName, Resources.Desc_CreateDesktopLink, false, true, "CreateDesktopLink", null);
             yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation");

@@ -34,7 +34,7 @@ namespace ELREVIA.PackageDesigner.Items
         /// version changes.
         /// </summary>
         public override string NodeInfo => this.GetNodeInfo();
-        public override Version RequiredInstallerVersion { get; } = new Version(3, 5, 17, 0);
+        public override Version RequiredInstallerVersion { get; } = VersionUtils.PackageManager35170;
 
         public ReferencedPackageItem(IPackageDesignerItem parent, IItemProvider itemProvider, IPackageContext context, IMessenger messenger)
             : base(parent, itemProvider, context, GetValues(), messenger)

@@ -21,7 +21,7 @@ public sealed class ReleaseNoteItem : PackageDesignerItem
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService)
     {
         yield return new SelectionPropertyValue(Resources.CultureString, Resources.Desc_Culture_ReleaseNote, false, false, "Culture", null, GetAvailableCulturesAndNeutral());
-        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_ReleaseNote, true, false, "Path", "Release note files (*.html)|*.html", null, dialogService, false);
+        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_ReleaseNote, true, false, "Path", FileFilters.ReleaseNote, null, dialogService, false);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public sealed class ReleaseNoteItem : PackageDesignerItem
         if (this.GetProperty<FilePropertyValue>("Path", out var property))
         {
             string propertyValue = this.GetPropertyValue("Culture");
-            string text = System.IO.Path.Combine(baseDir, "Release Notes");
+            string text = System.IO.Path.Combine(baseDir, Utils.Common.ReleaseNotesFolder);
             // A neutral note is written as "release_notes.html" and a localized one as
             // "release_notes_<culture>.html". ReleaseNotesItem parses these same names back on
             // load.
@@ -69,7 +69,7 @@ public sealed class ReleaseNoteItem : PackageDesignerItem
 
     public override string GetTreePath()
     {
-        return "Release Notes";
+        return Utils.Common.ReleaseNotesFolder;
     }
 
     public override string NodeInfo

@@ -46,7 +46,7 @@ public sealed class ReleaseNotesItem : PackageDesignerItem
 
     public override void Deserialize(XElement element)
     {
-        string text = Path.Combine(_context.WorkingDirectory, "Release Notes");
+        string text = Path.Combine(_context.WorkingDirectory, Utils.Common.ReleaseNotesFolder);
         if (!Directory.Exists(text))
         {
             // If the folder does not exist, no children are added, even though Check expects at

@@ -119,6 +119,6 @@ public sealed class ThirdPartyLicenseItem : AbstractPathBasedItem
 
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService)
     {
-        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_ThirdPartyLicense, false, false, "Path", "zip files (*.zip)|*.zip", null, dialogService, true);
+        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_ThirdPartyLicense, false, false, "Path", FileFilters.ThirdPartyLicenseZip, null, dialogService, true);
     }
 }

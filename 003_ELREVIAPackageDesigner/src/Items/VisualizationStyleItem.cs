@@ -35,6 +35,6 @@ public sealed class VisualizationStyleItem : AbstractPathBasedItem
         yield return new TextPropertyValue(Resources.Annotation, Resources.AnnotationDescription, false, true, "Annotation", anno);
         // The dialog filter limits the choice to .xml files. The path is stored relative to the
         // package.
-        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_VisuStyle, true, true, "Path", "Visualization style files (*.xml)|*.xml", visuStyle, dialogService, true);
+        yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_VisuStyle, true, true, "Path", FileFilters.VisuStyle, visuStyle, dialogService, true);
     }
 }
