@@ -199,12 +199,12 @@ namespace ELREVIA.PackageDesigner
 
                 // A component named "License" is read into the existing ThirdPartyLicenseItem.
                 // First() throws if that item was ever removed.
-                if ((component as ComponentItem)?.GetPropertyValue("Name") == "License")
+                if ((component as ComponentItem)?.GetPropertyValue("Name") == ThirdPartyLicenseItem.GeneratedComponentName)
                 {
                     // reuse the built-in license item created by default
-                    var license3rd = Children.OfType<ThirdPartyLicenseItem>().First();
-                    license3rd.Deserialize(componentElement);
-                    AddChild(license3rd);
+                    var thirdPartyLicense = Children.OfType<ThirdPartyLicenseItem>().First();
+                    thirdPartyLicense.Deserialize(componentElement);
+                    AddChild(thirdPartyLicense);
                 }
 
                 else

@@ -52,7 +52,7 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
         {
             _localization = localization;
             EditInsertionPathCommand = new RelayCommand(EditInsertionPath);
-            ClearInsertionPathCommand = new RelayCommand(ClearInserationPath);
+            ClearInsertionPathCommand = new RelayCommand(ClearInsertionPath);
         }
 
         private void EditInsertionPath()
@@ -97,7 +97,7 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
             }
         }
 
-        private void ClearInserationPath()
+        private void ClearInsertionPath()
         {
             Children.Clear();
             CommandInsertionPosition = null;

@@ -37,7 +37,7 @@ namespace ELREVIA.PackageDesigner.Items
         /// <summary>
         /// Protected members
         /// </summary>
-        protected bool _duringDeserializaion = false;
+        protected bool _duringDeserialization = false;
 
         #region IPackageDesignerItem members
 
@@ -92,7 +92,7 @@ namespace ELREVIA.PackageDesigner.Items
                 // Set during loading so that subclasses can ignore source changes caused by
                 // reading the file rather than by the user; reset in finally even when loading
                 // throws.
-                _duringDeserializaion = true;
+                _duringDeserialization = true;
                 DeserializeProperties(element);
                 // Path is optional here, so an element without it loads without error; rooted
                 // paths keep the source set by the property itself.
@@ -111,7 +111,7 @@ namespace ELREVIA.PackageDesigner.Items
             }
             finally
             {
-                _duringDeserializaion = false;
+                _duringDeserialization = false;
             }
         }
 

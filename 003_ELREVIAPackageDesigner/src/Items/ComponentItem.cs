@@ -30,7 +30,7 @@ namespace ELREVIA.PackageDesigner.Items
             : base(parent, itemProvider, context, GetValues(context.NewId(), localization, dialogService), messenger)
         {
             // Name is registered with no handler, only so changes to it are tracked and raised.
-            AddPropertyChanged("RequiredCompilerVersion", RequiredCompilerVersonPropertyChanged);
+            AddPropertyChanged("RequiredCompilerVersion", RequiredCompilerVersionPropertyChanged);
             AddPropertyChanged("Name", null);
         }
 
@@ -294,7 +294,7 @@ namespace ELREVIA.PackageDesigner.Items
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void RequiredCompilerVersonPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void RequiredCompilerVersionPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var prop = sender as VersionProperty;
             // Reacts only when Data changes to a non-null value; clearing the version does not

@@ -158,7 +158,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
 
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService, string? file)
     {
-        var filter = DeviceDescriptionHandler.CreateFiler(out var filterIndex);
+        var filter = DeviceDescriptionHandler.CreateFilter(out var filterIndex);
         yield return new FilePropertyValue(Resources.PathName, Resources.Desc_Path_DeviceDescription, true,
             true, "Path", filter, file, dialogService, true, filterIndex);
 
@@ -210,7 +210,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
             _deviceDescriptionItem = item;
         }
 
-        internal static string CreateFiler(out int filterIndex)
+        internal static string CreateFilter(out int filterIndex)
         {
             if (!_converterFactories.Any())
             {

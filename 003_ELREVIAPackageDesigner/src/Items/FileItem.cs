@@ -141,7 +141,7 @@ namespace ELREVIA.PackageDesigner.Items
         {
             base.OnSourceChanged(sender, e);
             // if the source file has a x64 subfolder
-            if (!_duringDeserializaion && sender is FilePropertyValue && HasX64File(out string _))
+            if (!_duringDeserialization && sender is FilePropertyValue && HasX64File(out string _))
             {
                 Messenger.Send(new RequiredInstallerVersionMessage(new Version(Constants.MinVersionForX64Support))
                 {

@@ -56,7 +56,7 @@ namespace ELREVIA.PackageDesigner.Items
 
 			// The prompt is skipped while loading, so reading a saved package never asks the user
 			// anything.
-			if (!_duringDeserializaion)
+			if (!_duringDeserialization)
 			{
 				FilePropertyValue prop = sender as FilePropertyValue;
 				if (prop != null)

@@ -66,7 +66,7 @@ namespace ELREVIA.PackageDesigner.Items
 				return;
 			try
 			{
-				_duringDeserializaion = true;
+				_duringDeserialization = true;
 				DeserializeProperties(element);
 
 				// A relative path is resolved against the working directory. Rooted paths are left
@@ -89,7 +89,7 @@ namespace ELREVIA.PackageDesigner.Items
 			{
 				// Reset in finally so a failed load does not leave the change prompts switched
 				// off.
-				_duringDeserializaion = false;
+				_duringDeserialization = false;
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace ELREVIA.PackageDesigner.Items
 		protected override void OnSourceChanged(object sender, PropertyValueChangedEventArgs e)
 		{
 			base.OnSourceChanged(sender, e);
-			if (!_duringDeserializaion)
+			if (!_duringDeserialization)
 			{
 				FilePropertyValue prop = sender as FilePropertyValue;
 				// Fires only when the chosen file yields a type GUID and version. Saying Yes adds

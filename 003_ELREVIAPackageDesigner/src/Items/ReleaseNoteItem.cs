@@ -46,23 +46,23 @@ public sealed class ReleaseNoteItem : PackageDesignerItem
     {
         if (this.GetProperty<FilePropertyValue>("Path", out var property))
         {
-            string propertyValue = this.GetPropertyValue("Culture");
-            string text = System.IO.Path.Combine(baseDir, Utils.Common.ReleaseNotesFolder);
+            string culture = this.GetPropertyValue("Culture");
+            string releaseNotesDir = System.IO.Path.Combine(baseDir, Utils.Common.ReleaseNotesFolder);
             // A neutral note is written as "release_notes.html" and a localized one as
             // "release_notes_<culture>.html". ReleaseNotesItem parses these same names back on
             // load.
-            string path = "release_notes.html";
-            if (!string.IsNullOrEmpty(propertyValue))
+            string fileName = "release_notes.html";
+            if (!string.IsNullOrEmpty(culture))
             {
-                path = "release_notes_" + propertyValue + ".html";
+                fileName = "release_notes_" + culture + ".html";
             }
-            string text2 = System.IO.Path.Combine(text, path);
+            string targetFile = System.IO.Path.Combine(releaseNotesDir, fileName);
             // The copy is skipped when the source already is the target. This case comes up for
             // notes loaded from the package's own folder, and copying a file onto itself would
             // fail.
-            if (!property.Source.Equals(text2, System.StringComparison.InvariantCultureIgnoreCase))
+            if (!property.Source.Equals(targetFile, System.StringComparison.InvariantCultureIgnoreCase))
             {
-                FileUtils.CopyFile(property.Source, text2);
+                FileUtils.CopyFile(property.Source, targetFile);
             }
         }
     }
@@ -76,10 +76,10 @@ public sealed class ReleaseNoteItem : PackageDesignerItem
     {
         get
         {
-            string propertyValue = this.GetPropertyValue("Culture");
-            if (!string.IsNullOrEmpty(propertyValue))
+            string culture = this.GetPropertyValue("Culture");
+            if (!string.IsNullOrEmpty(culture))
             {
-                return propertyValue;
+                return culture;
             }
             return Resources.Neutral;
         }

@@ -46,32 +46,31 @@ public sealed class ReleaseNotesItem : PackageDesignerItem
 
     public override void Deserialize(XElement element)
     {
-        string text = Path.Combine(_context.WorkingDirectory, Utils.Common.ReleaseNotesFolder);
-        if (!Directory.Exists(text))
+        string releaseNotesDir = Path.Combine(_context.WorkingDirectory, Utils.Common.ReleaseNotesFolder);
+        if (!Directory.Exists(releaseNotesDir))
         {
             // If the folder does not exist, no children are added, even though Check expects at
             // least one.
             return;
         }
-        string[] files = Directory.GetFiles(text, "*.html");
-        foreach (string text2 in files)
+        foreach (string file in Directory.GetFiles(releaseNotesDir, "*.html"))
         {
-            Match match = RegexReleaseNotes.Match(Path.GetFileName(text2));
+            Match match = RegexReleaseNotes.Match(Path.GetFileName(file));
             if (!match.Success)
             {
                 continue;
             }
             // The culture becomes "de-DE", "de", or empty for neutral. The empty value matches the
             // file name that PackContentToPackage writes.
-            string text3 = match.Groups[2].Value;
+            string culture = match.Groups[2].Value;
             if (match.Groups[3].Length > 0)
             {
-                text3 = text3 + "-" + match.Groups[3].Value;
+                culture = culture + "-" + match.Groups[3].Value;
             }
-            IPackageDesignerItem packageDesignerItem = _itemProvider.CreatePackageDesignerItem(ItemType.ReleaseNotesLocalization, this, new object[0]);
-            packageDesignerItem.Property<DesignerProperties.SelectionPropertyValue>("Culture").Value = text3;
-            packageDesignerItem.Property<DesignerProperties.FilePropertyValue>("Path").Source = text2;
-            AddChild(packageDesignerItem);
+            IPackageDesignerItem releaseNote = _itemProvider.CreatePackageDesignerItem(ItemType.ReleaseNotesLocalization, this);
+            releaseNote.Property<DesignerProperties.SelectionPropertyValue>("Culture").Value = culture;
+            releaseNote.Property<DesignerProperties.FilePropertyValue>("Path").Source = file;
+            AddChild(releaseNote);
         }
     }
 
@@ -85,23 +84,23 @@ public sealed class ReleaseNotesItem : PackageDesignerItem
     /// </summary>
     public override ICollection<IMessage> Check()
     {
-        ICollection<IMessage> collection = base.Check();
-        List<string> list = new List<string>();
+        ICollection<IMessage> messages = base.Check();
+        List<string> cultures = new List<string>();
         foreach (ReleaseNoteItem item in base.Children.OfType<ReleaseNoteItem>())
         {
             if (item.GetProperty<DesignerProperties.SelectionPropertyValue>("Culture", out var property))
             {
-                string text = (string.IsNullOrEmpty(property.Value) ? "Neutral" : property.Value);
-                if (list.Contains(text))
+                string culture = (string.IsNullOrEmpty(property.Value) ? "Neutral" : property.Value);
+                if (cultures.Contains(culture))
                 {
-                    collection.Add(new PackageDesignerMessage(string.Format(Resources.Error_ReleaseNote_CultureAlreadyExists0, text), Severity.Error));
+                    messages.Add(new PackageDesignerMessage(string.Format(Resources.Error_ReleaseNote_CultureAlreadyExists0, culture), Severity.Error));
                 }
                 else
                 {
-                    list.Add(text);
+                    cultures.Add(culture);
                 }
             }
         }
-        return collection;
+        return messages;
     }
 }

@@ -18,7 +18,7 @@ public sealed class ThirdPartyLicenseItem : AbstractPathBasedItem
 {
     public const string GeneratedComponentName = "License";
 
-    private static readonly char[] s_directorySeperators = new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+    private static readonly char[] s_directorySeparators = new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
 
     /// <summary>
     /// The component id is kept across loads and saves, so the same license keeps its id.
@@ -45,15 +45,15 @@ public sealed class ThirdPartyLicenseItem : AbstractPathBasedItem
 
     public override void PackContentToPackage(string baseDir)
     {
-        if (this.GetProperty<FilePropertyValue>("Path", out var result) && !string.IsNullOrEmpty(result.Source))
+        if (this.GetProperty<FilePropertyValue>("Path", out var pathProperty) && !string.IsNullOrEmpty(pathProperty.Source))
         {
-            result.PackContentToPackage(baseDir);
+            pathProperty.PackContentToPackage(baseDir);
         }
     }
 
     public override void Serialize(XContainer parent)
     {
-        if (!this.GetOptionalProperty<FilePropertyValue>("Path", out var result))
+        if (!this.GetOptionalProperty<FilePropertyValue>("Path", out var pathProperty))
         {
             return;
         }
@@ -62,59 +62,59 @@ public sealed class ThirdPartyLicenseItem : AbstractPathBasedItem
         {
             _id = _context.NewId();
         }
-        string text = Path.Combine(SerializationName, result.ItemName);
-        XElement xElement = parent.AddElement("Component");
-        XElement parent2 = xElement.AddElement("General");
-        parent2.AddElement("Id", _id.Value);
-        parent2.AddElement("Name", "License");
-        parent2.AddElement("Description");
-        parent2.AddElement("Selectable", false);
-        XElement parent3 = xElement.AddElement("Items").AddElement("File");
-        parent3.AddElement("TargetFolder", "%AP_ROOT%\\Licenses");
-        parent3.AddElement("Path", text);
-        parent3.AddElement("IgnoreArchiveFolder", true);
+        string packagePath = Path.Combine(SerializationName, pathProperty.ItemName);
+        XElement component = parent.AddElement("Component");
+        XElement general = component.AddElement("General");
+        general.AddElement("Id", _id.Value);
+        general.AddElement("Name", GeneratedComponentName);
+        general.AddElement("Description");
+        general.AddElement("Selectable", false);
+        XElement file = component.AddElement("Items").AddElement("File");
+        file.AddElement("TargetFolder", "%AP_ROOT%\\Licenses");
+        file.AddElement("Path", packagePath);
+        file.AddElement("IgnoreArchiveFolder", true);
     }
 
     public override void Deserialize(XElement element)
     {
         // The element is read as an ordinary Component, and only its id and first file path are
         // taken from it.
-        IPackageDesignerItem packageDesignerItem = _itemProvider.CreatePackageDesignerItem(ItemType.Component, Parent);
-        packageDesignerItem.Deserialize(element);
+        IPackageDesignerItem component = _itemProvider.CreatePackageDesignerItem(ItemType.Component, Parent);
+        component.Deserialize(element);
         // If parsing fails, the id stays unset, so the next save allocates one.
-        _id = int.TryParse(packageDesignerItem.GetPropertyValue("Id"), out var result) ? result : null;
-        if (packageDesignerItem.Children.OfType<FileItem>().FirstOrDefault() is FileItem fileItem && fileItem.GetProperty<FilePropertyValue>("Path", out var property))
+        _id = int.TryParse(component.GetPropertyValue("Id"), out var id) ? id : null;
+        if (component.Children.OfType<FileItem>().FirstOrDefault() is FileItem fileItem && fileItem.GetProperty<FilePropertyValue>("Path", out var sourcePathProperty))
         {
-            this.GetProperty<FilePropertyValue>("Path", out var property2);
-            property2.Source = property.Source;
+            this.GetProperty<FilePropertyValue>("Path", out var pathProperty);
+            pathProperty.Source = sourcePathProperty.Source;
         }
     }
 
     public override ICollection<IMessage> Check()
     {
-        ICollection<IMessage> collection = base.Check();
-        if (this.GetOptionalProperty<FilePropertyValue>("Path", out var result))
+        ICollection<IMessage> messages = base.Check();
+        if (this.GetOptionalProperty<FilePropertyValue>("Path", out var pathProperty))
         {
-            string text = result.Value;
+            string fileName = pathProperty.Value;
             // Only the file name is compared, so "sub\\x 1.0.zip" is checked as "x 1.0.zip".
-            if (text != null && text.IndexOfAny(s_directorySeperators) >= 0)
+            if (fileName != null && fileName.IndexOfAny(s_directorySeparators) >= 0)
             {
-                text = Path.GetFileName(text);
+                fileName = Path.GetFileName(fileName);
             }
-            GeneralItem packageDesignerItem = Parent.Children.OfType<GeneralItem>().FirstOrDefault();
-            packageDesignerItem.GetProperty<LocalizableStringProperty>("Name", out var property);
+            GeneralItem general = Parent.Children.OfType<GeneralItem>().FirstOrDefault();
+            general.GetProperty<LocalizableStringProperty>("Name", out var nameProperty);
             // The expected name is "<Name> <Version>.zip" taken from the sibling GeneralItem,
             // preferring the neutral localized name. For example, Name "Foo" and Version "1.2"
             // give "Foo 1.2.zip". The comparison is case-sensitive.
-            string text2 = property.SelectedLocalization?.Neutral ?? property.Value;
-            string propertyValue = packageDesignerItem.GetPropertyValue("Version");
-            string value = text2 + " " + propertyValue + ".zip";
-            if (!string.Equals(text, value))
+            string name = nameProperty.SelectedLocalization?.Neutral ?? nameProperty.Value;
+            string version = general.GetPropertyValue("Version");
+            string expectedFileName = name + " " + version + ".zip";
+            if (!string.Equals(fileName, expectedFileName))
             {
-                collection.Add(PackageDesignerMessage.WrongThirdPartyFormat(text, value));
+                messages.Add(PackageDesignerMessage.WrongThirdPartyFormat(fileName, expectedFileName));
             }
         }
-        return collection;
+        return messages;
     }
 
     private static IEnumerable<IPropertyValue> GetValues(IDialogService dialogService)
