@@ -26,7 +26,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
 {
     private readonly IDialogService _dialogService;
 
-    private readonly DeviceDescriptionHandler _deviceDescriptionConverter;
+    private readonly DeviceDescriptionHandler _deviceDescriptionHandler;
 
     /// <inheritdoc />
     public override string DisplayName => Resources.DeviceDescriptionItemName;
@@ -58,7 +58,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
     {
         // The handler is created before the file callback is wired, because the callback calls
         // Import on it as soon as a file is picked.
-        _deviceDescriptionConverter = new DeviceDescriptionHandler(this);
+        _deviceDescriptionHandler = new DeviceDescriptionHandler(this);
         _dialogService = dialogService;
         // Path is always the first value produced by GetValues, so the lookup is expected to
         // succeed and the result is not checked.
@@ -144,13 +144,13 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
     /// </summary>
     public static IEnumerable<string> GetLocalFiles(XDocument xml)
     {
-        return xml.Elements()
-            .Where(elem => elem.Name.LocalName == "DeviceDescription")
-            .SelectMany(elem => elem.Elements(), (elem, f) => new { elem, f })
-            .Where(c => c.f.Name.LocalName == "Files")
-            .SelectMany(c => c.elem.Descendants(), (c, d) => new { c, d })
-            .Where(c => c.d.Name.LocalName == "LocalFile")
-            .Select(c => c.d.Value)
+        return (from elem in xml.Elements()
+                where elem.Name.LocalName == "DeviceDescription"
+                from files in elem.Elements()
+                where files.Name.LocalName == "Files"
+                from localFile in elem.Descendants()
+                where localFile.Name.LocalName == "LocalFile"
+                select localFile.Value)
             .Distinct();
     }
 
@@ -171,7 +171,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
     {
         // When the conversion fails the chosen path is cleared so the item does not point at a
         // file that was not imported.
-        if (!_deviceDescriptionConverter.Import(file, filterIndex, out var renamedFile))
+        if (!_deviceDescriptionHandler.Import(file, filterIndex, out var renamedFile))
         {
             _ = this.GetProperty<FilePropertyValue>("Path", out var fpv);
             fpv!.Source = null;
@@ -218,8 +218,7 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
                 {
                     try
                     {
-                        var fileFilter = factory.FileFilter;
-                        var filters = fileFilter.Split(
+                        var filters = factory.FileFilter.Split(
                             new[]
                             {
                                 '|'
@@ -260,14 +259,11 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
             }
 
             // Removes the final separator appended by the loop so the filter ends on a pattern.
-            var filter = builder.ToString().Trim(
+            return builder.ToString().Trim(
                 new[]
                 {
                     '|'
                 });
-
-
-            return filter;
         }
 
         internal bool Import(string file, int filterIndex, out string renamedFile)
@@ -430,9 +426,9 @@ public sealed class DeviceDescriptionItem : AbstractPathBasedItem
             APEnvironment.MessageService.Warning(message, "PackageDesignerImportDeviceDescriptionNotification");
         }
 
-        private void AddRequiredLibs(string tempFile)
+        private void AddRequiredLibs(string deviceDescriptionFile)
         {
-            var deviceDescription = APEnvironment.DeviceRepository.LoadDevice(tempFile);
+            var deviceDescription = APEnvironment.DeviceRepository.LoadDevice(deviceDescriptionFile);
             var missingLibs = new LStringBuilder();
             var requiredLibs =
                 CollectRequiredLibs(deviceDescription.DeviceIdentification, out var skippedLibs);

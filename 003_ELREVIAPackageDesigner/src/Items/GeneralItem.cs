@@ -80,9 +80,8 @@ namespace ELREVIA.PackageDesigner.Items
 			// set even when the XML does not hold it.
 			if (LongPathFile.Exists(Path.Combine(ExtractionPath, Name_64BitCompatible)))
 			{
-				BooleanPropertyValue version64Bit;
-				if (this.GetProperty<BooleanPropertyValue>(Name_64BitCompatible, out version64Bit))
-					version64Bit.Data = true;
+				if (this.GetProperty<BooleanPropertyValue>(Name_64BitCompatible, out var is64BitCompatible))
+					is64BitCompatible.Data = true;
 			}
 		}
 

@@ -98,10 +98,10 @@ namespace ELREVIA.PackageDesigner.Items
 
         private void TextValueOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var text = sender as TextPropertyValue;
+            var textProperty = sender as TextPropertyValue;
             // A message is sent on every non-empty edit, so the "do not show again" key is what
             // prevents repeated prompts.
-            if (text != null && !string.IsNullOrEmpty(text.Value))
+            if (textProperty != null && !string.IsNullOrEmpty(textProperty.Value))
                 Messenger.Send(new RequiredInstallerVersionMessage(RequiredInstallerVersion)
                 {
                     VersionTooLow = v => //example Usage for upwards Compatibility

@@ -97,12 +97,11 @@ namespace ELREVIA.PackageDesigner.Items
         public override ICollection<IMessage> Check()
         {
             var messages = base.Check();
-            // The name says "no", yet this is true when a plain path is set; the check asks that
-            // exactly one of plain path and InsertionPath2 children be given.
-            bool noInsPosExists = !string.IsNullOrEmpty(_insertionPath1Property.Value);
-            bool insPosExists = this.GetProperty("InsertionPath2", out InsertionPath2Property insPosProp) && insPosProp.Children.Count > 0;
+            // The check asks that exactly one of plain path and InsertionPath2 children be given.
+            bool insertionPath1Exists = !string.IsNullOrEmpty(_insertionPath1Property.Value);
+            bool insertionPath2Exists = this.GetProperty("InsertionPath2", out InsertionPath2Property insertionPath2Property) && insertionPath2Property.Children.Count > 0;
             // An error arises both when neither is given and when both are.
-            if (noInsPosExists == insPosExists) 
+            if (insertionPath1Exists == insertionPath2Exists) 
             {
                 messages.Add(new PackageDesignerMessage(Resources.Error_InsertionPathMustBeSpecified, Severity.Error));
             }

@@ -52,8 +52,8 @@ public sealed class TargetDirectoryDefinitionItem : PackageDesignerItem
 
     public override void Serialize(XContainer parent)
     {
-        XElement parent2 = parent.AddElement(SerializationName);
-        SerializeProperties(parent2);
+        XElement element = parent.AddElement(SerializationName);
+        SerializeProperties(element);
     }
 
     /// <summary>

@@ -50,8 +50,8 @@ public sealed class TargetDirectoryDefinitionsItem : PackageDesignerItem
         // "TargetDirectoryDefinitions" element.
         if (Children.Count >= 1)
         {
-            XElement parent2 = parent.AddElement(SerializationName);
-            SerializeItems(parent2, base.Children);
+            XElement element = parent.AddElement(SerializationName);
+            SerializeItems(element, base.Children);
         }
     }
 }
