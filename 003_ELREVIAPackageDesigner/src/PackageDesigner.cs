@@ -155,9 +155,9 @@ namespace ELREVIA.PackageDesigner
             var dataContext = packageDesignerWpf.DataContext as PackageDesignerViewModel;
             // The name comes from the "Name" property of the first GeneralItem child. A null
             // anywhere along the way yields null, and the caption then has no suffix.
-            var packageName = dataContext?.Package?.Children?.OfType<GeneralItem>()
+            var nameProperty = dataContext?.Package?.Children?.OfType<GeneralItem>()
                 .FirstOrDefault()?.PropertyValues?.FirstOrDefault(pv => pv.Name == "Name");
-            return GetLocalizedOrValue(packageName);
+            return GetLocalizedOrValue(nameProperty);
         }
 
         private static string GetLocalizedOrValue(IPropertyValue propValue)

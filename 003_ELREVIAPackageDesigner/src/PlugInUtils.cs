@@ -204,7 +204,7 @@ namespace ELREVIA.PackageDesigner
         {
             string ret = null;
 
-            if (Version.TryParse(fi.Directory.Name, out Version ver))
+            if (Version.TryParse(fi.Directory.Name, out _))
             {
                 ret = Path.Combine(stItemRootPath, fi.Directory.Parent.Name);
 

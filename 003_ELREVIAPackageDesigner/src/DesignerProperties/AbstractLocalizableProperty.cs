@@ -62,9 +62,9 @@ namespace ELREVIA.PackageDesigner.DesignerProperties
             string serializationName, System.Func<ObservableCollection<LocalizableString>> getLocalizations)
             : base(name, description, required, serializable, serializationName)
         {
-            var files = getLocalizations?.Invoke();
-            if (files != null)
-                Localizations = new ReadOnlyObservableCollection<LocalizableString>(files);
+            var localizations = getLocalizations?.Invoke();
+            if (localizations != null)
+                Localizations = new ReadOnlyObservableCollection<LocalizableString>(localizations);
             else
                 Localizations = new LocalizableString[0];
         }

@@ -94,10 +94,10 @@ namespace ELREVIA.PackageDesigner.Items
                     // keys.
                     Messenger.Send(new Messages.RequiredInstallerVersionMessage(VersionUtils.PackageManager35170)
                             {
-                                VersionTooLow = new Func<Version, bool>(v => ((_3S.ElreVia.Core.IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(
+                                VersionTooLow = v => ((_3S.ElreVia.Core.IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(
                                     string.Format(Properties.Resources.RaiseRequiredInstallerVersionFor, Properties.Resources.ExitItem_AbortOnError, VersionUtils.PackageManager35170, VersionUtils.PackageManager35170),
                                     _3S.ElreVia.Core.PromptChoice.YesNo, _3S.ElreVia.Core.PromptResult.Yes,
-                                    Properties.Resources.DoNotShowThisMessageAgain, "RIV_AbortOnErr", "RIV_AbortOnErr_Key", null) == _3S.ElreVia.Core.PromptResult.Yes)
+                                    Properties.Resources.DoNotShowThisMessageAgain, "RIV_AbortOnErr", "RIV_AbortOnErr_Key", null) == _3S.ElreVia.Core.PromptResult.Yes
                             });
                 }
             }

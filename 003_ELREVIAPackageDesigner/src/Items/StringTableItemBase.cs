@@ -189,18 +189,18 @@ public abstract class StringTableItemBase : PackageDesignerItem
     /// </summary>
     private void OnRemoveLanguageCommand()
     {
-        var item = default(string);
-        if (!_dialogService.GetInput(Resources.RemoveLanguage, "Language Code", Languages.ToArray(), false, ref item))
+        var language = default(string);
+        if (!_dialogService.GetInput(Resources.RemoveLanguage, "Language Code", Languages.ToArray(), false, ref language))
         {
             return;
         }
 
-        if (string.IsNullOrWhiteSpace(item))
+        if (string.IsNullOrWhiteSpace(language))
         {
             return;
         }
 
-        RemoveLanguage(item!.Trim());
+        RemoveLanguage(language!.Trim());
     }
 
     /// <summary>
