@@ -207,8 +207,8 @@ namespace ELREVIA.PackageDesigner.Items
 
         private string GetNodeInfo()
         {
-            var refpackage = this.Property<TextPropertyValue>("ReferencedPackageId");
-            var packageid = string.IsNullOrWhiteSpace(refpackage.Value) ? "" : (refpackage.Value! + " - ");
+            var referencedPackageId = this.Property<TextPropertyValue>("ReferencedPackageId");
+            var idPrefix = string.IsNullOrWhiteSpace(referencedPackageId.Value) ? "" : (referencedPackageId.Value! + " - ");
 
             var fromVersion = this.Property<VersionProperty>("FromVersion");
             var toVersion = this.Property<VersionProperty>("ToVersion");
@@ -217,11 +217,11 @@ namespace ELREVIA.PackageDesigner.Items
             {
                 if (toVersion.Data != null)
                 {
-                    return string.Format("{0}{1} {2}", packageid, Resources.NewestBefore, toVersion.Data);
+                    return string.Format("{0}{1} {2}", idPrefix, Resources.NewestBefore, toVersion.Data);
                 }
                 else
                 {
-                    return packageid + Resources.Newest;
+                    return idPrefix + Resources.Newest;
                 }
             }
             else
@@ -230,15 +230,15 @@ namespace ELREVIA.PackageDesigner.Items
                 // instead of throwing.
                 if (toVersion.Data == null || toVersion.Data < fromVersion.Data)
                 {
-                    return packageid + Resources.Invalid;
+                    return idPrefix + Resources.Invalid;
                 }
                 else if (toVersion.Data == fromVersion.Data)
                 {
-                    return string.Format("{0}{1} {2}", packageid, Resources.Exactly, toVersion.Data);
+                    return string.Format("{0}{1} {2}", idPrefix, Resources.Exactly, toVersion.Data);
                 }
                 else
                 {
-                    return string.Format("{0}{1} {2} - {3}", packageid, Resources.NewestBetween, fromVersion.Data, toVersion.Data);
+                    return string.Format("{0}{1} {2} - {3}", idPrefix, Resources.NewestBetween, fromVersion.Data, toVersion.Data);
                 }
             }
         }
