@@ -103,7 +103,7 @@ namespace ELREVIA.PackageDesigner
         {
             if (item.ItemType == ItemType.Component && this.CanAddChild(item))
             {
-                //Always insert new children behind the defauls ones.
+                //Always insert new children behind the default ones.
                 index = _children.TakeWhile(c => c.ItemType == ItemType.Component || c.ItemType == ItemType.General).Count(c => c != item);
             }
             base.InsertChild(index, item);

@@ -113,16 +113,16 @@ namespace ELREVIA.PackageDesigner
             if (bClearMessages)
                 APEnvironment.MessageStorage.ClearMessages(PackageDesignerMessageCategory.Singleton);
 
-            var resolvResult = GetReferencedAssemblies(assembly, bDuringOpenPackage);
+            var referencedAssemblies = GetReferencedAssemblies(assembly, bDuringOpenPackage);
 
-            if (resolvResult != null)
+            if (referencedAssemblies != null)
             {
                 var itemRootPath = Path.Combine(baseDir, instance.GetTreePath());
 
                 if (b64Bit)
                     itemRootPath = Path.Combine(itemRootPath, "x64");
 
-                foreach (var ra in resolvResult)
+                foreach (var ra in referencedAssemblies)
                 {
                     if (ra.ResolutionType == ComponentManager.ReferencedAssembly.AssemblyResolutionType.InAttributedDir ||
                         ra.ResolutionType == ComponentManager.ReferencedAssembly.AssemblyResolutionType.InSystemDir ||
@@ -287,7 +287,7 @@ namespace ELREVIA.PackageDesigner
         /// </summary>
         private static ICollection<ComponentManager.ReferencedAssembly> GetReferencedAssemblies(string assembly, bool bDuringOpenPackage)
         {
-            ICollection<ComponentManager.ReferencedAssembly> resolvResult = null;
+            ICollection<ComponentManager.ReferencedAssembly> referencedAssemblies = null;
 
             try
             {
@@ -297,11 +297,11 @@ namespace ELREVIA.PackageDesigner
 
                 if (plugInArchitecture == ownArchitecture || plugInArchitecture == ProcessorArchitecture.MSIL) // MSIL also loadable regardless of own architecture
                 {
-                    resolvResult = ComponentManager.Singleton.ResolvePluginDependencies(assembly, out _);
+                    referencedAssemblies = ComponentManager.Singleton.ResolvePluginDependencies(assembly, out _);
                 }
                 else
                 {
-                    resolvResult = new List<ComponentManager.ReferencedAssembly>(); // simply skip resolving in this case
+                    referencedAssemblies = new List<ComponentManager.ReferencedAssembly>(); // simply skip resolving in this case
                 }
             }
             catch (FileIsNotAPlugInException fipx)
@@ -313,7 +313,7 @@ namespace ELREVIA.PackageDesigner
                 APEnvironment.MessageStorage.AddMessage(PackageDesignerMessageCategory.Singleton, new PackageDesignerMessage(fipx.Message));
             }
 
-            return resolvResult;
+            return referencedAssemblies;
         }
 
     }

@@ -3,7 +3,7 @@ namespace ELREVIA.PackageDesigner
     #region XmlAttributes
 
     /// <summary>
-    /// Contains the names of all xml attributes which are stored by the Package Desinger in PackageDesc.Xml and .manifest files.
+    /// Contains the names of all xml attributes which are stored by the Package Designer in PackageDesc.Xml and .manifest files.
     /// </summary>
     internal static class XmlAttributes
     {
@@ -26,7 +26,7 @@ namespace ELREVIA.PackageDesigner
     #region XmlTags
 
     /// <summary>
-    /// Contains the names of all xml tags which are stored by the Package Desinger in PackageDesc.Xml and .manifest files.
+    /// Contains the names of all xml tags which are stored by the Package Designer in PackageDesc.Xml and .manifest files.
     /// </summary>
     internal static class XmlTags
     {

@@ -17,7 +17,7 @@ using _3S.ElreVia.Utilities;
 namespace ELREVIA.PackageDesigner.Utils
 {
     /// <summary>
-    /// Utility class for collecting libs referenced by jbject
+    /// Utility class for collecting libs referenced by object
     /// </summary>
     [ExcludeFromCodeCoverage]
     internal class ReferencedLibraryCollector
@@ -65,7 +65,7 @@ namespace ELREVIA.PackageDesigner.Utils
                 var devObject = _device as IDeviceObject2;
                 if (devObject != null)
                 {
-                    // Get the libs from the RequiredLibs element of the device descriptin
+                    // Get the libs from the RequiredLibs element of the device description
                     var allRequiredLibs = new LList<IRequiredLib>();
                     devObject.DriverInfo.RequiredLibs.OfType<IRequiredLib>().ToLList().ForEach(p => allRequiredLibs.Add(p));
 
