@@ -139,11 +139,11 @@ namespace ELREVIA.PackageDesigner
         }
 
         /// <summary>
-        /// Gets the child property value node matching the specified item diff calculation properties.
+        /// Gets the one child of the given item type.
         /// </summary>
         /// <param name="item">The item.</param>
         /// <param name="itemType">Type of the item.</param>
-        /// <returns>The requested property value node.</returns>
+        /// <returns>The requested child.</returns>
         public static IPackageDesignerItem GetChild(this IPackageDesignerItem item, ItemType itemType)
         {
             // Single throws when there is no child of that type or when there is more than one.
@@ -151,18 +151,18 @@ namespace ELREVIA.PackageDesigner
         }
 
         /// <summary>
-        /// Gets the child property value nodes matching the specified item diff calculation properties.
+        /// Gets the children of the given item type.
         /// </summary>
         /// <param name="item">The item.</param>
         /// <param name="itemType">Type of the item.</param>
-        /// <returns>The requested property value nodes.</returns>
+        /// <returns>The requested children.</returns>
         public static IEnumerable<IPackageDesignerItem> GetChildren(this IPackageDesignerItem item, ItemType itemType)
         {
             return item.Children.Where(c => c.ItemType == itemType);
         }
 
         /// <summary>
-        /// Finds all child property value nodes matching the specified part diff calc properties.
+        /// Yields the items and everything the selector reaches from them.
         /// </summary>
         /// <param name="items">The items.</param>
         /// <param name="selector">The selector.</param>

@@ -29,8 +29,8 @@ namespace ELREVIA.PackageDesigner
         void InsertChild(int index, IPackageDesignerItem item);
         void RemoveChild(IPackageDesignerItem item);
         /// <summary>
-        /// Places property content inside the package. ExtractionPath resolves stored paths back to
-        /// files and is empty when there is none.
+        /// The item's folder inside the package. ExtractionPath resolves stored paths back to files
+        /// and is empty when there is none.
         /// </summary>
         string GetTreePath();
         IPackageDesignerItem Clone();

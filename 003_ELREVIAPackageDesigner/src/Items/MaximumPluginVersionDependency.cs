@@ -104,7 +104,7 @@ namespace ELREVIA.PackageDesigner.Items
             if (textProperty != null && !string.IsNullOrEmpty(textProperty.Value))
                 Messenger.Send(new RequiredInstallerVersionMessage(RequiredInstallerVersion)
                 {
-                    VersionTooLow = v => //example Usage for upwards Compatibility
+                    VersionTooLow = v =>
                         ((IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(
                             string.Format(Resources.RaiseRequiredInstallerVersionForMaxPluginDependency, RequiredInstallerVersion, RequiredInstallerVersion),
                             PromptChoice.YesNo,

@@ -30,7 +30,7 @@ namespace ELREVIA.PackageDesigner.Messages
                 // The text is built once here, so later renames of the source do not change the
                 // prompt.
                 var message = string.Format(Properties.Resources.Item_0_RequiresInstallerVersion_1_RaisePrompt, GetSourceInfo(), RequiredVersion);
-                VersionTooLow = v => //example usage for this message
+                VersionTooLow = v =>
                     ((IMessageServiceWithKeys)APEnvironment.MessageService).Prompt(
                         message,
                         PromptChoice.YesNo,
