@@ -3,7 +3,6 @@ using _3S.ElreVia.Core.Messages;
 using ELREVIA.PackageDesigner.DesignerProperties;
 using ELREVIA.PackageDesigner.Items;
 using System;
-using System.Diagnostics.CodeAnalysis;
 
 namespace ELREVIA.PackageDesigner
 {
